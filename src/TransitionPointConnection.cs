@@ -1,0 +1,23 @@
+namespace Meltavio.CompletionistMap;
+
+public class TransitionPointConnection
+{
+    public Serialized.TransitionPointData StartPointData;
+    public string StartLocationName;
+    public string StartGateName;
+    public string EndLocationName;
+    public string EndGateName;
+    public Serialized.TransitionPointData EndPointData;
+
+    public TransitionPointConnection(Serialized.TransitionPointData startPointData, Serialized.TransitionPointData endPointData)
+    {
+        this.StartPointData = startPointData;
+        this.EndPointData = endPointData;
+        this.StartLocationName = startPointData.Hierarchy.CleanScenePath;
+        // Each gate name is taken from the opposite side's data, so StartGateName comes from the
+        // end point and EndGateName from the start point.
+        this.StartGateName = endPointData.GameObjectName;
+        this.EndLocationName = endPointData.Hierarchy.CleanScenePath;
+        this.EndGateName = startPointData.GameObjectName;
+    }
+}
