@@ -9,7 +9,7 @@ using System.Diagnostics;
 using UnityEngine;
 using System.Linq;
 using MapIcon;
-using Serialized;
+using static Serialized;
 
 
 /// <summary> Hey there! So, basically... Here you'll see a bunch of code others would consider "bad". </summary>

@@ -87,7 +87,7 @@ public class MapTeleportMenu : MonoBehaviour
             GameMapScene scene = default;
             GameObject displayObject = default;
             Vector2 worldOffset = default;
-            map.GetSceneInfo(c.sceneName, map.GetMapZoneFromSceneName(c.sceneName), ref scene, ref displayObject, ref worldOffset);
+            map.GetSceneInfo(c.sceneName, map.GetMapZoneFromSceneName(c.sceneName), out scene, out displayObject, out worldOffset);
             
             if (!scenes.TryGetValue(icon.Hierarchy.MapScenePath ?? icon.Hierarchy.ActualScenePath, out var scene2))
                 continue;
@@ -215,7 +215,7 @@ public class MapTeleportMenu : MonoBehaviour
         GameMapScene displayScene = default;
         GameObject displayObject = default;
         Vector2 worldOffset = default;
-        map.GetSceneInfo(scenePath, zone, ref displayScene, ref displayObject, ref worldOffset);
+        map.GetSceneInfo(scenePath, zone, out displayScene, out displayObject, out worldOffset);
                 
         if(!displayScene || !displayScene.BoundsSprite)
             return false;

@@ -6,7 +6,7 @@ namespace Meltavio.CompletionistMap;
 
 public class MapUtils
 {
-    public static (Camera, Transform, Camera) GetMapCamera()
+    public static (Camera MapCam, Transform, Camera) GetMapCamera()
     {
         // GameObject.Find only finds active objects, so this path must exist and be active when
         // called.

@@ -12,7 +12,7 @@ using Meltavio.CompletionistMap.MapIcon;
 
 namespace Meltavio.CompletionistMap;
 
-using Serialized;
+using static Serialized;
 
 public class ModMapData
 {
@@ -213,6 +213,7 @@ public class ModMapData
 
     static void LogTime(Stopwatch stopwatch, string testString)
     {
+        Mod.Log.LogInfo($"{testString} - {stopwatch.ElapsedMilliseconds}ms");
     }
 
     static List<IMapIcon> CreateItemLocationIcons()
@@ -454,7 +455,7 @@ public class ModMapData
 
                 foreach (var test in groups.Tests)
                 {
-                    if (test.Type != PlayerDataTest.TestType.Bool) continue;
+                    if (test.Type != global::PlayerDataTest.TestType.Bool) continue;
                     lookups[test.FieldName] = toolItem!;
                 }
             }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using BepInEx.Configuration;
 using Meltavio.CompletionistMap.Preferences;
-using Meltavio.CompletionistMap.Filters;
 using InControl;
 using UnityEngine;
 using HutongGames.PlayMaker.Actions;

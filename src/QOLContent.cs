@@ -7,7 +7,6 @@ using HarmonyLib;
 using InControl;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Meltavio.CompletionistMap.Filters;
 using Meltavio.CompletionistMap.Preferences;
 
 namespace Meltavio.CompletionistMap;

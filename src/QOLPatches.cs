@@ -1,12 +1,9 @@
 using System;
-using Data;
 using GlobalEnums;
-using Godhome;
 using HarmonyLib;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using Meltavio.CompletionistMap.Filters;
 namespace Meltavio.CompletionistMap;
 
 public class QOLPatches

@@ -85,8 +85,26 @@ namespace Meltavio.CompletionistMap
             return !questid.Contains("Courier Delivery");
         }
 
+        /// <summary>
+        /// An icon's object is an ancestor when its hierarchy, leaf first, matches the top of the
+        /// coord's hierarchy: Transforms[0] is the object itself and the last entry the scene root.
+        /// </summary>
         public static void TryFindingRelevantParents<T>(IMapIcon coord, List<T> icons) where T : IMapIcon
         {
+            coord.RelevantParents ??= new List<IMapIcon>();
+            var own = coord.Hierarchy.Transforms;
+            foreach (var icon in icons)
+            {
+                var other = icon.Hierarchy.Transforms;
+                if (ReferenceEquals(icon, coord) || other.Count == 0 || other.Count >= own.Count) continue;
+                if (icon.Hierarchy.CleanScenePath != coord.Hierarchy.CleanScenePath) continue;
+                var offset = own.Count - other.Count;
+                var isAncestor = true;
+                for (int i = 0; i < other.Count && isAncestor; i++)
+                    isAncestor = other[i].Controls?.Name == own[offset + i].Controls?.Name;
+                if (isAncestor && !coord.RelevantParents.Contains(icon))
+                    coord.RelevantParents.Add(icon);
+            }
         }
 
         /// <summary>

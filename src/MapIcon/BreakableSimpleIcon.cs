@@ -1,8 +1,5 @@
-using Meltavio.CompletionistMap.MapFilter;
-using Meltavio.CompletionistMap.MapIcon.Components;
-using Meltavio.CompletionistMap.Serialized;
+using static Meltavio.CompletionistMap.Serialized;
 using UnityEngine;
-using static Meltavio.CompletionistMap.Texturer.DeterministicColors;
 
 namespace Meltavio.CompletionistMap.MapIcon;
 

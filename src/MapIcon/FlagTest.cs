@@ -1,5 +1,5 @@
 using System.Linq;
-using Meltavio.CompletionistMap.Serialized;
+using static Meltavio.CompletionistMap.Serialized;
 
 namespace Meltavio.CompletionistMap.MapIcon;
 

@@ -1,8 +1,5 @@
 using UnityEngine;
-using Meltavio.CompletionistMap.MapFilter;
-using Meltavio.CompletionistMap.MapIcon.Components;
-using Meltavio.CompletionistMap.Serialized;
-using static Meltavio.CompletionistMap.Texturer.DeterministicColors;
+using static Meltavio.CompletionistMap.Serialized;
 
 namespace Meltavio.CompletionistMap.MapIcon;
 
@@ -82,7 +79,7 @@ public class GeoRockIcon : IMapIcon, IHaveHierarchy
       renderer.sprite = _carrier.sprite;
   }
 
-  public GeoRockIcon(GeoRockData cache)
+  public GeoRockIcon(Serialized.GeoRockData cache)
   {
     Hierarchy = cache.Hierarchy;
     Flags = new List<FsmFlag>();

@@ -1,6 +1,4 @@
 using System.Linq;
-using Meltavio.CompletionistMap.MapFilter;
-using Meltavio.CompletionistMap.MapIcon.Components;
 
 namespace Meltavio.CompletionistMap.MapIcon;
 using UnityEngine;

@@ -2,7 +2,7 @@ using GlobalEnums;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Serialized;
+using static Meltavio.CompletionistMap.Serialized;
 using System.Runtime.CompilerServices;
 using HarmonyLib;
 using System.Text.RegularExpressions;

@@ -1,5 +1,4 @@
-using Meltavio.CompletionistMap.Serialized;
-using Meltavio.CompletionistMap.MapIcon.Components;
+using static Meltavio.CompletionistMap.Serialized;
 
 namespace Meltavio.CompletionistMap.MapIcon;
 
@@ -8,7 +7,7 @@ public class PlayerDataBoolCustomUserCondition: ICustomUserCondition
 {
   private string _key;
   private bool _shouldBe;
-  public PlayerDataBoolCustomUserCondition(string key,bool shouldBe)
+  public PlayerDataBoolCustomUserCondition(string key,bool shouldBe = true)
   {
     _shouldBe = shouldBe;
     _key = key;

@@ -1,5 +1,4 @@
-using Meltavio.CompletionistMap.Serialized;
-using Meltavio.CompletionistMap.MapIcon.Components;
+using static Meltavio.CompletionistMap.Serialized;
 
 namespace Meltavio.CompletionistMap.MapIcon;
 

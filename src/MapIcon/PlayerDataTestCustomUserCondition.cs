@@ -1,5 +1,4 @@
-using Meltavio.CompletionistMap.Serialized;
-using Meltavio.CompletionistMap.MapIcon.Components;
+using static Meltavio.CompletionistMap.Serialized;
 namespace Meltavio.CompletionistMap.MapIcon;
 
 /// <summary>
@@ -9,7 +8,7 @@ public class PlayerDataTestCustomUserCondition: ICustomUserCondition
 {
   private Serialized.PlayerDataTest _data;
   private bool _shouldBe;
-  public PlayerDataTestCustomUserCondition(PlayerDataTest data, bool shouldBe)
+  public PlayerDataTestCustomUserCondition(Serialized.PlayerDataTest data, bool shouldBe)
   {
     _shouldBe = shouldBe;
     _data = data;

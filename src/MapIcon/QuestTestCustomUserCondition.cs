@@ -1,4 +1,3 @@
-using Meltavio.CompletionistMap.MapIcon.Components;
 
 namespace Meltavio.CompletionistMap.MapIcon;
 

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using Meltavio.CompletionistMap.MapIcon;
 
 namespace Meltavio.CompletionistMap.Menu
 {

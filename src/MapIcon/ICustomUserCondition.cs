@@ -1,0 +1,6 @@
+namespace Meltavio.CompletionistMap.MapIcon;
+
+public interface ICustomUserCondition
+{
+    bool IsMet { get; }
+}
