@@ -7,6 +7,4 @@ public class ReasonedResult(bool passes, string reason)
 {
     public bool Passes { get; } = passes;
     public string Reason { get; } = reason;
-
-    public override string ToString() => $"{Passes} ({Reason})";
 }

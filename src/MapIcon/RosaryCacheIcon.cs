@@ -3,8 +3,8 @@ using UnityEngine;
 namespace Meltavio.CompletionistMap.MapIcon;
 
 /// <summary>
-/// Map icon for a rosary cache, cleared once its saved hit state has gone through every hit state.
-/// The hit state is saved as a persistent int under the scene path and the object's name.
+/// Map icon for a rosary cache, cleared once its hit state reaches the last one, the emptied cache.
+/// The hit state is an index saved as a persistent int under the scene path and the object's name.
 /// </summary>
 public class RosaryCacheIcon : IMapIcon
 {
@@ -66,7 +66,7 @@ public class RosaryCacheIcon : IMapIcon
     public bool CoordinateIsCleared()
     {
         var state = SceneData.instance.persistentInts.TryGetValue(Hierarchy.CleanScenePath, Details, out var saved) ? saved.Value : _startingState;
-        return state >= _hitStateCount;
+        return state >= _hitStateCount - 1;
     }
 
     public bool HasReasonToHide() => false;
