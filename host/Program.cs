@@ -56,7 +56,7 @@ static void Run(string[] w)
         case "close": World.CloseMap(); Frames(1); break;
         case "scene": World.EnterScene(w[1], w.Length > 2 ? w[2] : null); Frames(2); break;
         case "ui":
-            var target = GameObject.Find(string.Join(' ', w[1..^(w[^2] == "down" ? 2 : 1)]));
+            var target = Resolve(string.Join(' ', w[1..^(w[^2] == "down" ? 2 : 1)]));
             if (!target) { Say("no such UI object"); break; }
             if (w[^1] == "enter") Engine.PointerEnter(target);
             else if (w[^1] == "exit") Engine.PointerExit(target);
@@ -94,7 +94,27 @@ static void Frames(int count)
     }
 }
 
-static string PathOf(Transform t) => t.parent ? PathOf(t.parent) + "/" + t.name : t.name;
+// A path names each object; among siblings of the same name, "#N" picks the Nth (from 0), as dump prints it.
+static string PathOf(Transform t)
+{
+    if (!t.parent) return t.name;
+    var same = t.parent.Cast<Transform>().Where(c => c.name == t.name).ToList();
+    return PathOf(t.parent) + "/" + t.name + (same.Count > 1 ? $"#{same.IndexOf(t)}" : "");
+}
+
+static GameObject Resolve(string path)
+{
+    var parts = path.Split('/');
+    var current = GameObject.Find(parts[0])?.transform;
+    foreach (var part in parts.Skip(1))
+    {
+        if (!current) return null;
+        var hash = part.LastIndexOf('#');
+        var name = hash < 0 ? part : part[..hash];
+        current = current.Cast<Transform>().Where(c => c.name == name).ElementAtOrDefault(hash < 0 ? 0 : int.Parse(part[(hash + 1)..]));
+    }
+    return current ? current.gameObject : null;
+}
 static string At(Transform t) => $"({t.position.x:0.##}, {t.position.y:0.##})";
 static string Rgb(Color c) => $"rgba({c.r:0.##}, {c.g:0.##}, {c.b:0.##}, {c.a:0.##})";
 

@@ -35,7 +35,7 @@ public class MapTeleportMenu : MonoBehaviour
             return;
         }
         
-        if (Utils.JustPressed(Key.BackQuote))
+        if (Utils.JustPressed(Key.F2))
         {
             ShowTeleportationMenu = !ShowTeleportationMenu;
         }

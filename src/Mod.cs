@@ -40,6 +40,7 @@ public class Mod : BaseUnityPlugin
             yield return null;
 
         harmony.PatchAll(typeof(MapPatches));
+        harmony.PatchAll(typeof(QOLPatches));
         ModMapData.LoadMapLazyAsync();
         ModOptions.Load(this);
 
@@ -66,6 +67,7 @@ public class Mod : BaseUnityPlugin
         var mapMarkerRenderer = _holderGameObject.AddComponent<MapMarkerRenderer>();
         var mapTeleportMenu = _holderGameObject.AddComponent<MapTeleportMenu>();
         var mapMarkerHoverFeature = _holderGameObject.AddComponent<MapMarkerHoverFeature>();
+        _holderGameObject.AddComponent<QOLContent>();
 
         // AddComponent may already have run each Awake, so these references are usable from Start
         // on, not in Awake.
