@@ -44,12 +44,17 @@ static void Run(string[] w)
     {
         case "frames": Frames(int.Parse(w[1])); break;
         case "key": GameInput.Hold(Key(w[1])); Frames(1); GameInput.Release(Key(w[1])); Frames(1); break;
-        case "hold": GameInput.Hold(Key(w[1])); Frames(1); break;
-        case "release": GameInput.Release(Key(w[1])); Frames(1); break;
+        case "hold":
+            if (Enum.TryParse<Mouse>(w[1], true, out var held)) GameInput.HoldMouse(held); else GameInput.Hold(Key(w[1]));
+            Frames(1); break;
+        case "release":
+            if (Enum.TryParse<Mouse>(w[1], true, out var released)) GameInput.ReleaseMouse(released); else GameInput.Release(Key(w[1]));
+            Frames(1); break;
         case "mouse": GameInput.MousePosition = new Vector2(Number(w[1]), Number(w[2])); Frames(1); break;
         case "click":
             var button = Enum.Parse<Mouse>(w[1] + "Button", true);
-            GameInput.HoldMouse(button); Frames(1); GameInput.ReleaseMouse(button); Frames(1); break;
+            // A real click keeps the button down for about a tenth of a second.
+            GameInput.HoldMouse(button); Frames(6); GameInput.ReleaseMouse(button); Frames(1); break;
         case "scroll": GameInput.Scroll(Number(w[1])); Frames(1); break;
         case "map": Say(World.OpenMap() ? "map open" : "map refused"); Frames(1); break;
         case "quickmap": Say(World.OpenQuickMap() ? "quick map open" : "quick map refused"); Frames(1); break;
@@ -58,11 +63,18 @@ static void Run(string[] w)
         case "ui":
             var target = Resolve(string.Join(' ', w[1..^(w[^2] == "down" ? 2 : 1)]));
             if (!target) { Say("no such UI object"); break; }
-            if (w[^1] == "enter") Engine.PointerEnter(target);
+            if (w[^1] == "enter") Engine.PointerEnter(target, GameInput.IsHeld(Mouse.LeftButton) ? PointerEventData.InputButton.Left : null);
             else if (w[^1] == "exit") Engine.PointerExit(target);
             else Engine.PointerDown(target, Enum.Parse<PointerEventData.InputButton>(w[^1], true));
             Frames(1); break;
         case "gui": Engine.ClickGui(string.Join(' ', w[1..])); Frames(1); break;
+        case "config":
+            var setting = string.Join(' ', w[1..]).Split('=', 2);
+            if (setting.Length < 2) throw new FormatException("config KEY = VALUE");
+            Mod.Instance.Config.SetFromText(setting[0].Trim(), setting[1].Trim());
+            Frames(1); break;
+        case "hurt": HeroController.instance.TakeHit(int.Parse(w[1])); Frames(1); break;
+        case "travel": World.Travel(w[1], w.Length > 2 ? w[2] : null); Frames(2); break;
         case "pin": Say(World.PlacePin() ? "pin placed" : "no pin placed"); Frames(1); break;
         case "pd":
             var field = typeof(PlayerData).GetField(w[1], BindingFlags.Public | BindingFlags.Instance)
@@ -132,5 +144,11 @@ static void Dump()
         Say($"image {PathOf(i.transform)} {Rgb(i.color)}");
     foreach (var (label, rect) in Engine.GuiButtons)
         Say($"button \"{label}\" at ({rect.x:0}, {rect.y:0})");
+    if (HeroController.UnsafeInstance)
+    {
+        var pd = PlayerData.instance;
+        Say($"hud health {pd.health}/{pd.maxHealth}, silk {pd.silk}/{pd.silkMax}, geo {pd.geo}");
+        foreach (var carried in DeliveryQuestItem.ActiveItems) Say($"hud {carried.Item.name} {carried.CurrentCount}/{carried.MaxCount}");
+    }
     Say($"scene {GameManager.instance.sceneName}" + (HeroController.UnsafeInstance ? $", hero at {At(HeroController.instance.transform)}" : ""));
 }

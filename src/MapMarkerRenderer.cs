@@ -100,7 +100,7 @@ public class MapMarkerRenderer : MonoBehaviour
       // Despite the name, this is also true on any scanner version change or a pending request. &&
       // binds tighter than ||, so the map check is only the closed-to-open transition.
       var WentFromMapClosedToMapOpen = _lastFastScanVersion != Scanner.Version || (isOpen && !_lastMapIsOpen || _timesTriedToOpenMap != _lastTimesTriedToOpenMap);
-      if (WentFromMapClosedToMapOpen)
+      if (WentFromMapClosedToMapOpen && _markerTemplateRoot)
       {
          _lastFastScanVersion = Scanner.Version;
          _lastTimesTriedToOpenMap = _timesTriedToOpenMap;

@@ -48,7 +48,7 @@ namespace BepInEx.Configuration
         internal ConfigDescription Description;
         internal object DefaultBoxed;
         internal abstract Type SettingType { get; }
-        internal abstract object BoxedValue { get; }
+        internal abstract object BoxedValue { get; set; }
     }
 
     public sealed class ConfigEntry<T> : ConfigEntryBase
@@ -63,7 +63,7 @@ namespace BepInEx.Configuration
         }
 
         internal override Type SettingType => typeof(T);
-        internal override object BoxedValue => _value;
+        internal override object BoxedValue { get => _value; set => Value = (T)value; }
         internal void Load(T saved) => _value = Clamp(saved);
         private T Clamp(T value) => Description?.AcceptableValues is { } range ? (T)range.Clamp(value) : value;
 
@@ -115,6 +115,15 @@ namespace BepInEx.Configuration
             _entries[(section, key)] = entry;
             Save();
             return entry;
+        }
+
+        /// <summary>What a settings manager does: sets the bound entry with this key from its text (the file is saved and
+        /// SettingChanged runs). An unknown key or a text that doesn't parse throws and changes nothing.</summary>
+        public void SetFromText(string key, string text)
+        {
+            var entry = _entries.Values.FirstOrDefault(e => e.Key == key) ?? throw new ArgumentException($"no setting {key}");
+            if (!TryRead(text, entry.SettingType, out var value)) throw new ArgumentException($"{key} doesn't take {text}");
+            entry.BoxedValue = value;
         }
 
         internal void Save()

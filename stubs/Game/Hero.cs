@@ -48,6 +48,13 @@ public class HeroController : MonoBehaviour
         RefillSilkToMax();
     }
 
+    /// <summary>A hit of the given size: health falls, and each carried courier item takes the hit.</summary>
+    public void TakeHit(int amount)
+    {
+        PlayerData.instance.health = Mathf.Max(0, PlayerData.instance.health - amount);
+        foreach (var item in DeliveryQuestItem.ActiveItems.ToArray()) DeliveryQuestItem.TakeHitForItem(item, true, amount);
+    }
+
     public void RegainControl() => acceptingInput = true;
     public void RelinquishControl() => acceptingInput = false;
 
@@ -58,7 +65,7 @@ public class HeroController : MonoBehaviour
 
     static readonly Collider2D[] hits = new Collider2D[16];
 
-    /// <summary>A swing in front of (or above/below) the hero hits the geo rocks and breakables it overlaps.</summary>
+    /// <summary>A swing in front of (or above/below) the hero hits the geo rocks and breakables and kills the enemies it overlaps.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Attack(AttackDirection attackDir)
     {
@@ -76,6 +83,7 @@ public class HeroController : MonoBehaviour
             if (target.TryGetComponent<GeoRock>(out var rock)) rock.Hit();
             if (target.TryGetComponent<BreakableHolder>(out var holder)) holder.Hit();
             if (target.TryGetComponent<Breakable>(out var breakable)) breakable.Break();
+            if (target.TryGetComponent<HealthManager>(out var enemy)) enemy.Die();
         }
     }
 }

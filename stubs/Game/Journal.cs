@@ -1,4 +1,4 @@
-// Stand-in for the game: the enemy journal and the localisation table.
+// Stand-in for the game: enemies, the enemy journal and the localisation table.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
@@ -35,6 +35,18 @@ public class EnemyJournalManager : ManagerSingleton<EnemyJournalManager>
     public static void RecordKill(EnemyJournalRecord journalRecord, bool showPopup, bool forcePopup)
     {
         if (journalRecord) journalRecord.killCount++;
+    }
+}
+
+/// <summary>An enemy: when it dies its kill is recorded in its journal record.</summary>
+public class HealthManager : MonoBehaviour
+{
+    public EnemyJournalRecord journalRecord;
+
+    public void Die()
+    {
+        EnemyJournalManager.RecordKill(journalRecord, true);
+        Destroy(gameObject);
     }
 }
 

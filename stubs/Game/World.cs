@@ -14,7 +14,7 @@ using Object = UnityEngine.Object;
 
 namespace StandIns
 {
-    /// <summary>The world file's shape (see /tmp/world_api.md and stubs/Game/world.json).</summary>
+    /// <summary>The world file's shape (see stubs/Game/world.json and the README).</summary>
     public class WorldFile
     {
         public class Zone { public MapZone zone; public string mapBool; }
@@ -25,9 +25,12 @@ namespace StandIns
 
         public class Fsm { public string name; public Dictionary<string, bool> bools = new(); }
 
+        public class Carried { public string item; public int count, max; }
+
         public class Thing
         {
-            public string path, pbi, text;
+            /// <summary>enemy: the name of the enemy's journal record.</summary>
+            public string path, pbi, text, enemy;
             public float[] pos, box;
             public int? geoRock, holder;
             public bool breakable, trigger, lever, damageProxy, respawn, saveSlot, inactive;
@@ -59,6 +62,8 @@ namespace StandIns
         public List<JObject> items = new();
         public List<FullQuestBase> quests = new();
         public List<EnemyJournalRecord> journal = new();
+        /// <summary>The courier items being carried (a DeliveryQuestItem in items), with their count and maximum.</summary>
+        public List<Carried> carried = new();
         public Dictionary<string, Dictionary<string, string>> language = new();
     }
 
@@ -102,7 +107,7 @@ namespace StandIns
                 s => new SceneTeleportMap.SceneInfo { MapZone = s.zone, TransitionGates = s.gates.Select(g => g.name).ToList() });
 
             gm = Root("GameManager").AddComponent<GameManager>();
-            new GameObject("UIManager").AddComponent<UIManager>();
+            Root("UIManager").AddComponent<UIManager>();
             var events = Root("EventSystem");
             events.AddComponent<EventSystem>();
             UIManager.instance.inputModule = events.AddComponent<InControl.InControlInputModule>();
@@ -136,6 +141,9 @@ namespace StandIns
             }
             QuestManager.instance = new QuestManager { masterList = new NamedList<BasicQuestBase>(file.quests) };
             EnemyJournalManager.Instance = new EnemyJournalManager { recordList = new NamedList<EnemyJournalRecord>(file.journal) };
+            DeliveryQuestItem.ActiveItems.Clear();
+            foreach (var c in file.carried)
+                DeliveryQuestItem.ActiveItems.Add(new DeliveryQuestItem.ActiveItem { Item = (DeliveryQuestItem)SavedItem.Find(c.item), CurrentCount = c.count, MaxCount = c.max });
             TeamCherry.Localization.Language.Table = file.language;
         }
 
@@ -279,7 +287,8 @@ namespace StandIns
             return map;
         }
 
-        /// <summary>Replaces the scene's objects, moves the hero to the gate (or position, or the first gate), and marks the
+        /// <summary>Unloads as Unity does (every root object that DontDestroyOnLoad didn't keep goes), builds the scene's
+        /// objects, moves the hero to the gate (or position, or the first gate), and marks the
         /// scene entered on the next frame. Leaving a menu scene for a play scene starts play.</summary>
         public static void EnterScene(string scene, string gate = null) => EnterScene(scene, gate, null);
 
@@ -289,8 +298,8 @@ namespace StandIns
         {
             if (!scenes.TryGetValue(scene, out var def)) throw new ArgumentException("No scene " + scene + " in the world");
             if (!def.menu && !Map) StartPlay();
-            foreach (var root in sceneRoots)
-                if (root)
+            foreach (var root in Object.All<GameObject>())
+                if (!root._keep && root._transform._parent is null)
                 {
                     root.SetActive(false);
                     Object.Destroy(root);
@@ -365,6 +374,7 @@ namespace StandIns
             }
             if (thing.lever) go.AddComponent<Lever>();
             if (thing.damageProxy) go.AddComponent<ReceivedDamageProxy>();
+            if (thing.enemy != null) go.AddComponent<HealthManager>().journalRecord = EnemyJournalManager.Instance.recordList.dictionary[thing.enemy];
             if (thing.respawn) go.AddComponent<HazardRespawnMarker>();
             if (thing.fsm != null) Fsm(go, thing.fsm.name).bools = new Dictionary<string, bool>(thing.fsm.bools);
             if (thing.text != null) Text(go.transform, "Text", Vector3.zero).text = thing.text;
@@ -378,6 +388,13 @@ namespace StandIns
                 slot.completionText = Text(go.transform, "Completion", new Vector3(3f, 0f));
             }
             if (thing.inactive) go.SetActive(false);
+        }
+
+        /// <summary>A bellway ride: it breaks the carried courier items, then the hero arrives in the scene.</summary>
+        public static void Travel(string scene, string gate = null)
+        {
+            DeliveryQuestItem.BreakAllInternal(true, false);
+            EnterScene(scene, gate);
         }
 
         /// <summary>Opens the inventory's full map. Refused without any map, or while lost in the Abyss before its map.</summary>

@@ -12,6 +12,7 @@ namespace UnityEngine
         internal Transform _transform;
         internal readonly List<Component> _components = new();
         internal bool _activeSelf = true;
+        internal bool _keep;
         public int layer;
 
         public GameObject() : this("New Game Object") { }

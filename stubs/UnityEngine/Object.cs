@@ -99,8 +99,11 @@ namespace UnityEngine
             if (obj) Kill(obj);
         }
 
-        // Nothing to mark: scene loads (the game stand-in's) destroy only the scene objects they built.
-        public static void DontDestroyOnLoad(Object target) { }
+        // Keeps a root object through scene loads; the game stand-in's scene entry destroys every other root.
+        public static void DontDestroyOnLoad(Object target)
+        {
+            if (target is GameObject g) g._keep = true;
+        }
 
         internal static void DestroyPending()
         {
