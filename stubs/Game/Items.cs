@@ -37,8 +37,6 @@ public class SavedItem : ScriptableObject
     public string displayName;
 
     public virtual string GetPopupName() => string.IsNullOrEmpty(displayName) ? name : displayName;
-    public virtual bool IsUnique => false;
-    public virtual bool CanGetMore() => true;
 
     Sprite _icon;
 
@@ -59,8 +57,8 @@ public class ToolItem : SavedItem
     public PlayerDataTest alternateUnlockedTest = new();
 
     public bool IsUnlocked => unlocked;
-    public override bool IsUnique => unique;
-    public override bool CanGetMore() => !unique || !unlocked;
+    public bool IsUnique => unique;
+    public bool CanGetMore() => !unique || !unlocked;
     public SavedItem CountKey => Find(countKeyName);
 }
 
@@ -75,8 +73,8 @@ public class CollectableItem : SavedItem
     public int count;
     public bool unique;
 
-    public override bool IsUnique => unique;
-    public override bool CanGetMore() => !unique || count == 0;
+    public bool IsUnique => unique;
+    public bool CanGetMore() => !unique || count == 0;
     public bool IsVisibleInCollection() => count > 0;
 }
 
@@ -111,8 +109,7 @@ public class CollectableRelic : SavedItem
     public bool collected;
     public bool unique = true;
 
-    public override bool IsUnique => unique;
-    public override bool CanGetMore() => !unique || !collected;
+    public bool IsUnique => unique;
 }
 
 public struct PlayerDataIntOperation

@@ -6,7 +6,6 @@ using UnityEngine;
 public class PlayMakerFSM : MonoBehaviour
 {
     public string FsmName;
-    public string ActiveStateName;
     public Dictionary<string, bool> bools = new();
     public Dictionary<string, List<FsmStateAction>> states = new();
 
@@ -20,7 +19,6 @@ public class PlayMakerFSM : MonoBehaviour
     /// <summary>Enters the state and runs its actions in order.</summary>
     public void SetState(string stateName)
     {
-        ActiveStateName = stateName;
         if (states.TryGetValue(stateName, out var actions))
             foreach (var action in actions) action.OnEnter(this);
     }

@@ -23,8 +23,6 @@ namespace StandIns
 
         public class Pin { public string name; public float[] pos; }
 
-        public class Fsm { public string name; public Dictionary<string, bool> bools = new(); }
-
         public class Carried { public string item; public int count, max; }
 
         public class Thing
@@ -33,8 +31,7 @@ namespace StandIns
             public string path, pbi, text, enemy;
             public float[] pos, box;
             public int? geoRock, holder;
-            public bool breakable, trigger, lever, damageProxy, respawn, saveSlot, inactive;
-            public Fsm fsm;
+            public bool breakable, lever, damageProxy, respawn, saveSlot;
         }
 
         public class Scene
@@ -51,7 +48,6 @@ namespace StandIns
         }
 
         public string menuScene, scene, gate, fleaPinBool, compassTool = "Compass";
-        public float[] position;
         public List<Zone> zones = new();
         public List<Scene> scenes = new();
         public PlayerData playerData = new();
@@ -115,7 +111,7 @@ namespace StandIns
             BuildCameras();
 
             if (file.menuScene != null) EnterScene(file.menuScene);
-            else EnterScene(file.scene, file.gate, Vec(file.position));
+            else EnterScene(file.scene, file.gate);
         }
 
         static void LoadItems()
@@ -349,7 +345,6 @@ namespace StandIns
             {
                 var box = go.AddComponent<BoxCollider2D>();
                 box.size = new Vector2(thing.box[0], thing.box[1]);
-                box.isTrigger = thing.trigger;
                 go.AddComponent<DebugDrawColliderRuntime>();
             }
             if (thing.pbi != null)
@@ -376,7 +371,6 @@ namespace StandIns
             if (thing.damageProxy) go.AddComponent<ReceivedDamageProxy>();
             if (thing.enemy != null) go.AddComponent<HealthManager>().journalRecord = EnemyJournalManager.Instance.recordList.dictionary[thing.enemy];
             if (thing.respawn) go.AddComponent<HazardRespawnMarker>();
-            if (thing.fsm != null) Fsm(go, thing.fsm.name).bools = new Dictionary<string, bool>(thing.fsm.bools);
             if (thing.text != null) Text(go.transform, "Text", Vector3.zero).text = thing.text;
             if (thing.saveSlot)
             {
@@ -387,7 +381,6 @@ namespace StandIns
                 slot.locationText = Text(go.transform, "Location", Vector3.zero);
                 slot.completionText = Text(go.transform, "Completion", new Vector3(3f, 0f));
             }
-            if (thing.inactive) go.SetActive(false);
         }
 
         /// <summary>A bellway ride: it breaks the carried courier items, then the hero arrives in the scene.</summary>

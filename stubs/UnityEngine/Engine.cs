@@ -64,18 +64,13 @@ namespace StandIns
             Object.ResetAll();
             MonoBehaviour._behaviours.Clear();
             Time.Reset();
-            SetScreen(1920, 1080);
+            Screen.width = 1920;
+            Screen.height = 1080;
             GUI.Reset();
             GuiButtons = new();
             EventSystem.current = null;
             EventSystem._hovered = EventSystem._pressed = null;
             Errors.Clear();
-        }
-
-        public static void SetScreen(int width, int height)
-        {
-            Screen.width = width;
-            Screen.height = height;
         }
 
         // During the next OnGUI pass the first GUI.Button with this text returns true (once).

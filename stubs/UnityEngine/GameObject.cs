@@ -15,7 +15,6 @@ namespace UnityEngine
         internal bool _keep;
         public int layer;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
         public GameObject(string name, params Type[] components) : this(name, Array.IndexOf(components, typeof(RectTransform)) >= 0)
         {
@@ -151,22 +150,13 @@ namespace UnityEngine
         public Transform transform { get { Live(); return _go._transform; } }
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
-        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
-        public bool TryGetComponent(Type type, out Component component) => gameObject.TryGetComponent(type, out component);
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
     }
 
     public class Behaviour : Component
     {
         internal bool _enabled = true;
-        public bool enabled
-        {
-            get => _enabled;
-            set { if (_enabled == value) return; _enabled = value; if (this is MonoBehaviour mb) mb.Sync(); }
-        }
         public bool isActiveAndEnabled => _enabled && _go.activeInHierarchy;
     }
 
@@ -258,11 +248,6 @@ namespace UnityEngine
             if (routine != null) routine._done = true;
         }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (var c in _routines) if (c.Runs(routine)) c._done = true;
-        }
-
         public void StopAllCoroutines()
         {
             foreach (var c in _routines) c._done = true;
@@ -272,54 +257,29 @@ namespace UnityEngine
 
     public class YieldInstruction { }
 
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float _seconds;
-        public WaitForSeconds(float seconds) => _seconds = seconds;
-    }
-
-    // Resumes after Update: on the next frame for `yield return null`, once a nested IEnumerator or a yielded
-    // Coroutine has finished, or once WaitForSeconds (scaled time) has passed.
+    // Resumes after Update: on the next frame for `yield return null`, or once a yielded Coroutine has finished.
     public sealed class Coroutine : YieldInstruction
     {
-        private readonly Stack<IEnumerator> _stack = new();
-        private readonly IEnumerator _root;
+        private readonly IEnumerator _routine;
         internal bool _done;
         private int _frame;
-        private float _time;
         private Coroutine _waitFor;
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { Owner = owner; _root = routine; _stack.Push(routine); }
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { Owner = owner; _routine = routine; }
 
         internal MonoBehaviour Owner { get; }
-        internal bool Runs(IEnumerator e) => ReferenceEquals(_root, e);
-        internal bool Ready => !_done && Time.frameCount >= _frame && Time.time >= _time && (_waitFor == null || _waitFor._done);
+        internal bool Ready => !_done && Time.frameCount >= _frame && (_waitFor == null || _waitFor._done);
 
         internal void Step()
         {
             _waitFor = null;
-            _time = 0;
-            while (!_done)
-            {
-                var top = _stack.Peek();
-                bool more;
-                try { more = top.MoveNext(); }
-                catch (Exception e) { StandIns.Engine.Report(e, Owner); _done = true; return; }
-                if (_done) return;
-                if (!more)
-                {
-                    _stack.Pop();
-                    if (_stack.Count == 0) _done = true;
-                    continue;
-                }
-                switch (top.Current)
-                {
-                    case IEnumerator nested: _stack.Push(nested); continue;
-                    case Coroutine c: _waitFor = c; return;
-                    case WaitForSeconds w: _time = Time.time + w._seconds; return;
-                    default: _frame = Time.frameCount + 1; return;
-                }
-            }
+            bool more;
+            try { more = _routine.MoveNext(); }
+            catch (Exception e) { StandIns.Engine.Report(e, Owner); _done = true; return; }
+            if (_done) return;
+            if (!more) _done = true;
+            else if (_routine.Current is Coroutine c) _waitFor = c;
+            else _frame = Time.frameCount + 1;
         }
     }
 }

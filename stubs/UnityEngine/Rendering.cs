@@ -79,7 +79,6 @@ namespace UnityEngine
     public sealed class MeshFilter : Component
     {
         public Mesh sharedMesh;
-        public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
     }
 
     public sealed class Mesh : Object
@@ -124,7 +123,6 @@ namespace UnityEngine
 
     public sealed class Font : Object
     {
-        public Font() { }
         public Font(string name) => this.name = name;
     }
 

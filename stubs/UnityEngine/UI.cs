@@ -27,10 +27,7 @@ namespace UnityEngine.UI
         public bool preserveAspect;
     }
 
-    public class RawImage : Graphic
-    {
-        public Texture texture;
-    }
+    public class RawImage : Graphic { }
 
     [RequireComponent(typeof(RectTransform))]
     public abstract class LayoutGroup : UIBehaviour
@@ -44,7 +41,7 @@ namespace UnityEngine.UI
         public float spacing;
         public bool childForceExpandWidth = true, childForceExpandHeight = true;
         public bool childControlWidth = true, childControlHeight = true;
-        public bool childScaleWidth, childScaleHeight;
+        public bool childScaleHeight;
     }
 
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
@@ -53,7 +50,7 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class LayoutElement : UIBehaviour
     {
-        public float minWidth = -1, minHeight = -1, preferredWidth = -1, preferredHeight = -1, flexibleWidth = -1, flexibleHeight = -1;
+        public float minHeight = -1, preferredWidth = -1, preferredHeight = -1, flexibleWidth = -1, flexibleHeight = -1;
     }
 
     [RequireComponent(typeof(RectTransform))]
@@ -61,7 +58,6 @@ namespace UnityEngine.UI
     {
         public enum AspectMode { None, WidthControlsHeight, HeightControlsWidth, FitInParent, EnvelopeParent }
         public AspectMode aspectMode;
-        public float aspectRatio = 1f;
     }
 
     [RequireComponent(typeof(RectTransform))]
