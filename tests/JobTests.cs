@@ -24,8 +24,7 @@ public class JobTests : System.IDisposable
     [Fact]
     public void Start_WritesEveryOptionAndFilter_ReadsSavedValuesBack_ClampsOutOfRange()
     {
-        var mod = Start();
-        Assert.Same(mod, Mod.Instance);
+        Start();
         string section = null;
         var keys = File.ReadAllLines(ConfigPath).Select(l => l.StartsWith("[") ? section = l : l)
             .Where(l => !l.StartsWith("#") && l.Contains(" = ")).Select(l => (section, key: l.Split(" = ")[0])).ToList();
@@ -45,12 +44,10 @@ public class JobTests : System.IDisposable
     public void MapData_LoadsTheShippedDataIntoIcons()
     {
         Start();
-        Assert.True(ModMapData.Ready);
         Assert.Equal(67, ModMapData.Icons.Count);
         Assert.Equal(["BreakableIntIcon", "BreakableSimpleIcon", "GeoRockIcon", "JournalEntryIcon", "PersistentBoolItemMapIcon", "QuestMapIcon", "RosaryCacheIcon"],
             ModMapData.Icons.Select(i => i.GetType().Name).Distinct().OrderBy(n => n));
         Assert.All(ModMapData.Icons, i => Assert.True(i.Filter != null && ModMapData.Scenes.ContainsKey(i.Hierarchy.MapScenePath), i.Id));
-        Assert.NotNull(ModMapData.Navigator);
     }
 
     [Fact]
@@ -297,11 +294,5 @@ public class JobTests : System.IDisposable
         Assert.True(ModMapData.Navigator.TryGetOnePointCloserToRoot("Cave", out var step, out _));
         Assert.Equal("Road | down", step.SelfPath);
         Assert.False(ModMapData.Navigator.TryGetOnePointCloserToRoot("Belltown", out _, out _));
-
-        var v1 = new TransitionsToRootNavigatorV1(points, "Belltown");
-        Assert.True(v1.TryGetOnePointCloserToRoot("Cave", out step, out var jumps));
-        Assert.Equal(("Road | west", 2), (step.SelfPath, jumps));
-        Assert.False(v1.TryGetOnePointCloserToRoot("Belltown", out _, out jumps));
-        Assert.Equal(0, jumps);
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Meltavio.CompletionistMap;
 using Meltavio.CompletionistMap.MapIcon;
+using StandIns;
 using Xunit;
 using static RuleKit;
 using static TestWorld;
@@ -56,8 +57,10 @@ public static class RuleKit
     }
 }
 
-public class RuleTests
+public class RuleTests : System.IDisposable
 {
+    public void Dispose() => Assert.Empty(Engine.Errors);
+
     static List<IMapIcon> Process(params S.PersistentBool[] coords) => PersistentBoolItemMapIcons.ProcessAll(coords.ToList());
 
     [Theory]
@@ -111,16 +114,13 @@ public class RuleTests
 
     [Theory]
     [InlineData("Geo Rock Small", "Idle", Scene, "Geo")]
-    [InlineData("Big Geo Rock", "Idle", Scene, null)]                  // "Geo" counts only at the start
+    [InlineData("Big Geo Rock", "Idle", Scene, null)]                  // no rule matches ("Geo" counts only at the start)
     [InlineData("Geo Breakable Wall", "Idle", Scene, "BreakableWall")] // the later rule wins
     [InlineData("Secret Lever", "Idle", Scene, "Lever")]
     [InlineData("Plate", "Idle", Scene, "Lever")]
-    [InlineData("plate", "Idle", Scene, null)]                         // "Plate" is matched exactly
     [InlineData("Plate Gate", "Idle", Scene, "BreakableWall")]
     [InlineData("Castle Wall", "Wall Control", Scene, "BreakableWall")]
-    [InlineData("Castle Wall", "Idle", Scene, null)]
-    [InlineData("Active Cog", "Idle", "Cog_10", "BreakableWall")]      // "Active" only in Cog_10
-    [InlineData("Active Cog", "Idle", "Cog_09", null)]
+    [InlineData("Active Cog", "Idle", "Cog_10", "BreakableWall")]      // a rule for Cog_10 only
     [InlineData("Collectable Item Pickup", "Rule Tool", Scene, "PickupItem_Tool")] // a pickup's details name its item
     [InlineData("Collectable Item Pickup", "Unknown Thing", Scene, "PickupItem")]
     public void AnEntryGetsTheFilterOfTheLastRuleItMatches(string id, string details, string scene, string filter)

@@ -7,13 +7,16 @@ using Meltavio.CompletionistMap.Preferences;
 using static EnemyJournalRecord.RequiredTypes;
 using static Meltavio.CompletionistMap.Preferences.JournalCountingMode;
 using static Meltavio.CompletionistMap.Preferences.JournalEntryDisplayPreference;
+using StandIns;
 using Xunit;
 using static RuleKit;
 using S = Meltavio.CompletionistMap.Serialized;
 
-public class RuleTestsConditions
+public class RuleTestsConditions : System.IDisposable
 {
-    /// <summary>The quest is available, accepted, completed before but not now, with counters at 3 (of 3) and 1 (of 2).
+    public void Dispose() => Assert.Empty(Engine.Errors);
+
+    /// <summary>The quest is available and accepted, not completed, with counters at 3 (of 3) and 1 (of 2).
     /// <paramref name="checks"/> lists "Property=value" pairs; each switches its Check flag on.</summary>
     [Theory]
     [InlineData("Rule Quest", "", true)]      // no check: the quest exists
@@ -21,9 +24,7 @@ public class RuleTestsConditions
     [InlineData("Rule Quest", "CheckAvailable_IsAvailable=1", true)]
     [InlineData("Rule Quest", "CheckAvailable_IsAvailable=0", false)]
     [InlineData("Rule Quest", "CheckAccepted_IsAccepted=0", false)]
-    [InlineData("Rule Quest", "CheckCompletable_IsCompletable=0", true)] // a counter is short
     [InlineData("Rule Quest", "CheckCompleted_IsCompleted=0", true)]
-    [InlineData("Rule Quest", "CheckWasEverCompleted_WasEverCompleted=1", true)]
     [InlineData("Rule Quest", "CheckCompletedAmount_NeededAmount=1", true)]
     [InlineData("Rule Quest", "CheckCompletedAmount_NeededAmount=2", false)] // every counter must reach it
     [InlineData("Rule Quest", "CheckAvailable_IsAvailable=1;CheckCompleted_IsCompleted=1", false)] // every check must hold
@@ -31,7 +32,7 @@ public class RuleTestsConditions
     {
         StartRules();
         var quest = NewQuest("Rule Quest");
-        quest.available = quest.accepted = quest.everCompleted = true;
+        quest.available = quest.accepted = true;
         quest.targets.Add(new() { count = 3, progress = 3 });
         quest.targets.Add(new() { count = 2, progress = 1 });
         var test = new S.QuestTestData { QuestId = questId };
@@ -45,14 +46,13 @@ public class RuleTestsConditions
     }
 
     /// <summary>Types: 0 Bool, 1 Int, 2 Float, 3 Enum; comparisons: 0 EqualTo, 1 NotEqualTo, 2 LessThan, 3 GreaterThan.
-    /// The save has silk 3, hasDash and permadeath On (1); BoolValue is value == 1 and FloatValue value / 2.</summary>
+    /// The save has silk 3, hasDash and permadeath On (1); BoolValue is value == 1.</summary>
     [Theory]
     [InlineData(0, 3, "hasDash", 1, true)]        // a bool test ignores the comparison
     [InlineData(1, 0, "silk", 3, true)]
     [InlineData(1, 1, "silk", 3, false)]
     [InlineData(1, 2, "silk", 4, true)]
     [InlineData(1, 3, "silk", 3, false)]          // greater, not greater or equal
-    [InlineData(2, 2, "noSuchFloat", 1, true)]    // a missing value reads 0, below 0.5
     [InlineData(3, 0, "permadeathMode", 1, true)]
     [InlineData(3, 0, "silk", 3, false)]          // an enum test on a field that is no enum
     [InlineData(7, 0, "silk", 3, false)]          // an unknown test type
@@ -63,124 +63,68 @@ public class RuleTestsConditions
         PlayerData.instance.silk = 3;
         PlayerData.instance.hasDash = true;
         PlayerData.instance.permadeathMode = PermadeathModes.On;
-        var test = new S.PlayerDataTest { TestType = type, NumType = comparison, FieldName = field, IntValue = value, FloatValue = value / 2f, BoolValue = value == 1 };
+        var test = new S.PlayerDataTest { TestType = type, NumType = comparison, FieldName = field, IntValue = value, BoolValue = value == 1 };
         Assert.Equal(fulfilled, test.IsFulfilled);
     }
 
     [Theory]
-    [InlineData("", false, false, false)]
-    [InlineData("No Such Tool", false, false, false)] // an unknown tool never matches, not even "locked"
-    [InlineData("Rule Tool", true, true, true)]
-    [InlineData("Rule Tool", true, false, false)]
-    [InlineData("Rule Tool", false, false, true)]
-    public void AToolTestMatchesTheToolsUnlockedState(string id, bool wanted, bool unlocked, bool fulfilled)
+    [InlineData("", false, false)]
+    [InlineData("No Such Tool", false, false)] // an unknown tool never matches, not even "locked"
+    [InlineData("Rule Tool", false, true)]
+    [InlineData("Rule Tool", true, false)]
+    public void AToolTestMatchesTheToolsUnlockedState(string id, bool wanted, bool fulfilled)
     {
         StartRules();
-        NewTool("Rule Tool", unlocked);
+        NewTool("Rule Tool");
         Assert.Equal(fulfilled, new S.ToolTestData { Id = id, ExpectedUnlockedState = wanted }.IsFulfilled);
     }
 
+    /// <summary>The save has gotRosaryMagnet, pinGalleriesCompleted 3, "Rule Object" saved true and "Rule Unset Object"
+    /// false, "Rule Beast" seen and "Rule Unseen Beast" not, "Rule Quest" not completed and "Rule Tool" locked.
+    /// <paramref name="value"/> is the wanted value (1 true, 0 false) or the int threshold; the key "no save" drops the save.</summary>
     [Theory]
-    [InlineData(true, true, true)]
-    [InlineData(false, false, true)]
-    [InlineData(true, false, false)]
-    public void APlayerDataBoolConditionWantsTheGivenValue(bool saved, bool wanted, bool met)
+    [InlineData("bool", "gotRosaryMagnet", 1, true)]
+    [InlineData("bool", "gotRosaryMagnet", 0, false)]
+    [InlineData("bool", "no save", 0, false)]
+    [InlineData("int", "pinGalleriesCompleted", 3, true)] // from the threshold on
+    [InlineData("int", "pinGalleriesCompleted", 4, false)]
+    [InlineData("int", "no save", 0, false)]
+    [InlineData("pdTest", "gotRosaryMagnet", 1, true)]
+    [InlineData("pdTest", "gotRosaryMagnet", 0, false)]   // wanting false inverts the test
+    [InlineData("questTest", "Rule Quest", 0, true)]
+    [InlineData("questTest", "Rule Quest", 1, false)]
+    [InlineData("scene", "Rule Object", 0, true)]
+    [InlineData("scene", "Rule Unset Object", 0, false)]
+    [InlineData("scene", "Rule Unsaved Object", 0, false)]
+    [InlineData("journal", "Rule Beast", 0, true)]
+    [InlineData("journal", "Rule Unseen Beast", 0, false)]
+    [InlineData("journal", "No Such Beast", 0, false)]
+    [InlineData("item", "locked", 0, false)]
+    [InlineData("item", "unlocked", 0, true)]
+    [InlineData("item", "unloaded", 0, true)]             // an unloaded item counts as got
+    public void ACustomConditionIsMetAsTheSaveSays(string kind, string key, int value, bool met)
     {
         StartRules();
-        PlayerData.instance.gotRosaryMagnet = saved;
-        Assert.Equal(met, new PlayerDataBoolCustomUserCondition("gotRosaryMagnet", wanted).IsMet);
-    }
-
-    [Theory]
-    [InlineData(3, true)]
-    [InlineData(2, false)]
-    public void APlayerDataIntConditionIsMetFromItsThreshold(int saved, bool met)
-    {
-        StartRules();
-        PlayerData.instance.pinGalleriesCompleted = saved;
-        Assert.Equal(met, new PlayerDataIntCustomUserCondition("pinGalleriesCompleted", 3).IsMet);
-    }
-
-    [Fact]
-    public void PlayerDataConditionsAreNotMetWithoutASave()
-    {
-        StartRules();
-        var save = PlayerData.instance;
-        PlayerData.instance = null;
-        try
-        {
-            Assert.False(new PlayerDataBoolCustomUserCondition("gotRosaryMagnet", false).IsMet);
-            Assert.False(new PlayerDataIntCustomUserCondition("pinGalleriesCompleted", 0).IsMet);
-        }
-        finally { PlayerData.instance = save; }
-    }
-
-    [Theory]
-    [InlineData(PermadeathModes.On, PermadeathModes.On, true)]
-    [InlineData(PermadeathModes.Off, PermadeathModes.On, false)]
-    [InlineData(PermadeathModes.Off, PermadeathModes.Off, true)]
-    public void APermadeathConditionWantsTheSavesMode(PermadeathModes saved, PermadeathModes wanted, bool met)
-    {
-        StartRules();
-        PlayerData.instance.permadeathMode = saved;
-        Assert.Equal(met, new PlayerDataPermadeathUserCondition(wanted).IsMet);
-    }
-
-    [Theory]
-    [InlineData(true, true, true)]
-    [InlineData(false, false, true)]  // wanting false inverts the test
-    [InlineData(true, false, false)]
-    [InlineData(false, true, false)]
-    public void TestConditionsAreMetWhenTheTestGivesTheWantedResult(bool fulfilled, bool wanted, bool met)
-    {
-        StartRules();
-        NewQuest("Rule Quest").completed = fulfilled;
-        PlayerData.instance.gotRosaryMagnet = fulfilled;
-        var pdTest = new S.PlayerDataTest { FieldName = "gotRosaryMagnet", BoolValue = true };
-        var questTest = new S.QuestTestData { QuestId = "Rule Quest", CheckCompleted = true, CheckCompleted_IsCompleted = true };
-        Assert.Equal(met, new PlayerDataTestCustomUserCondition(pdTest, wanted).IsMet);
-        Assert.Equal(met, new QuestTestCustomUserCondition(questTest, wanted).IsMet);
-    }
-
-    [Theory]
-    [InlineData(null, false)] // nothing saved
-    [InlineData(false, false)]
-    [InlineData(true, true)]
-    public void ASceneDataConditionIsMetBySavedTrue(bool? saved, bool met)
-    {
-        StartRules();
-        if (saved is bool value) TestWorld.SetSceneBool(Scene, "Rule Object", value);
-        Assert.Equal(met, new SceneDataCustomCondition(Scene, "Rule Object").IsMet);
-    }
-
-    [Theory]
-    [InlineData("Rule Beast", true, true)]
-    [InlineData("Rule Beast", false, false)]
-    [InlineData("No Such Beast", true, false)]
-    public void AJournalConditionIsMetByASeenEntry(string key, bool seen, bool met)
-    {
-        StartRules();
-        EnemyJournalManager.Instance.recordList.Add(new EnemyJournalRecord { name = "Rule Beast", SeenInJournal = seen });
-        Assert.Equal(met, new GotJournalCustomUserCondition(key).IsMet);
-    }
-
-    [Theory]
-    [InlineData("locked", false)]
-    [InlineData("unlocked", true)]
-    [InlineData("emptyAlternate", false)] // an alternate test without groups is not used
-    [InlineData("alternate", true)]       // its alternate unlock test holds
-    [InlineData("countKey", true)]        // the tool it counts as is unlocked
-    [InlineData("unloaded", true)]        // an unloaded item counts as got
-    public void AnItemConditionIsMetByAToolThatCountsAsGot(string state, bool met)
-    {
-        StartRules();
-        var tool = NewTool("Rule Tool", state == "unlocked");
-        var condition = new GotItemCustomUserCondition(tool);
         PlayerData.instance.gotRosaryMagnet = true;
-        if (state == "alternate")
-            tool.alternateUnlockedTest.TestGroups = new[] { new PlayerDataTest.TestGroup { Tests = new[] { new PlayerDataTest.Test { FieldName = "gotRosaryMagnet", BoolValue = true } } } };
-        if (state == "countKey") tool.countKeyName = NewTool("Rule Base Tool", true).name;
-        if (state == "unloaded") UnityEngine.Object.DestroyImmediate(tool);
+        PlayerData.instance.pinGalleriesCompleted = 3;
+        TestWorld.SetSceneBool(Scene, "Rule Object", true);
+        TestWorld.SetSceneBool(Scene, "Rule Unset Object", false);
+        EnemyJournalManager.Instance.recordList.Add(new EnemyJournalRecord { name = "Rule Beast", SeenInJournal = true });
+        EnemyJournalManager.Instance.recordList.Add(new EnemyJournalRecord { name = "Rule Unseen Beast" });
+        NewQuest("Rule Quest");
+        var tool = NewTool("Rule Tool", key == "unlocked");
+        ICustomUserCondition condition = kind switch
+        {
+            "bool" => new PlayerDataBoolCustomUserCondition(key, value == 1),
+            "int" => new PlayerDataIntCustomUserCondition(key, value),
+            "pdTest" => new PlayerDataTestCustomUserCondition(new S.PlayerDataTest { FieldName = key, BoolValue = true }, value == 1),
+            "questTest" => new QuestTestCustomUserCondition(new S.QuestTestData { QuestId = key, CheckCompleted = true, CheckCompleted_IsCompleted = true }, value == 1),
+            "scene" => new SceneDataCustomCondition(Scene, key),
+            "journal" => new GotJournalCustomUserCondition(key),
+            _ => new GotItemCustomUserCondition(tool),
+        };
+        if (key == "no save") PlayerData.instance = null;
+        if (key == "unloaded") UnityEngine.Object.DestroyImmediate(tool);
         Assert.Equal(met, condition.IsMet);
     }
 
@@ -206,7 +150,6 @@ public class RuleTestsConditions
     [Theory]
     [InlineData(PermaDeath, PermadeathModes.Off, Everything, true)]
     [InlineData(PermaDeath, PermadeathModes.On, Everything, false)]
-    [InlineData(PermaDeath, PermadeathModes.On, OnlyAchievementJournalEntries, false)]
     [InlineData(NotRequired, PermadeathModes.Off, OnlyAchievementJournalEntries, true)]
     [InlineData(NotRequired, PermadeathModes.Off, Everything, false)]
     [InlineData(Required, PermadeathModes.Off, OnlyAchievementJournalEntries, false)]

@@ -1,98 +1,45 @@
-// Rule tests for ModMapData's loading rules, the filter panel's counting, Utils.JustPressed and Teleport2D's clear-spot search.
-using System.Collections.Generic;
-using System.IO;
+// Rule tests for ModMapData's loading rules on the shipped data, the filter panel's counting, Utils.JustPressed and Teleport2D's clear-spot search.
 using System.Linq;
-using System.Reflection;
 using InControl;
 using Meltavio.CompletionistMap;
 using Meltavio.CompletionistMap.MapIcon;
-using Newtonsoft.Json;
 using StandIns;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using static RuleKit;
 using static TestWorld;
-using S = Meltavio.CompletionistMap.Serialized;
 
-public class RuleTestsData
+public class RuleTestsData : System.IDisposable
 {
-    static object CallLoader(string method, params object[] args) =>
-        typeof(ModMapData).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, args);
+    public void Dispose() => Assert.Empty(Engine.Errors);
 
     [Fact]
-    public void AnItemLocationRemovesOnlyTheFirstSameObjectFromAnotherList()
+    public void TheShippedDataIsMendedAsItLoads()
     {
-        StartRules();
-        IMapIcon At(string scene, string name) => IconOf(Bool(name, "Idle", scene));
-        var first = At("SceneA", "Pickup");
-        var second = At("SceneA", "Pickup");
-        var otherScene = At("SceneB", "Pickup");
-        var otherName = At("SceneA", "Lever");
-        var others = new List<IMapIcon> { otherScene, first, otherName, second };
-        CallLoader("Deduplicate", new List<IMapIcon> { At("SceneA", "Pickup") }, others);
-        Assert.Equal(new[] { otherScene, otherName, second }, others);
-    }
-
-    [Fact]
-    public void TransitionTargetsAreSanitised()
-    {
-        S.TransitionPointData Point(string scene, string name, string target, string entry) =>
-            new() { GameObjectName = name, TargetScene = target, EntryPoint = entry, Hierarchy = H(scene, C(name)) };
-        var points = new List<S.TransitionPointData>
-        {
-            Point("Bellway_Centipede_Arena", "left1", "[dynamic]", ""), // the arena's first point is pointed at Bellway_01
-            Point("Bellway_Centipede_Arena", "right1", "[dynamic]", ""), // other dynamic targets are dropped
-            Point("SceneA", "door1", "SceneB (To Scene)", "door2 (Target Door)"),
-            Point("SceneB", "door2", "SceneA (Scene Name)", "door1 (Door Name)"),
-            Point("SceneC", "memory", "SceneD (Memory Scene)", "entry (To Scene Door)"),
-            Point("SceneD", "ending", "SceneE (Cinematic End Scene)", "entry"),
-            Point("Abyss_08", "Abyss Dive Cutscene", "Abyss_Cocoon (To Scene)", "door_dive"),
-            Point("Abyss_Cocoon", "Superjump Sequence", "Abyss_08", "top1"), // leads back to the dive
-        };
-        CallLoader("SanitizeTransitionPoints", points);
-        Assert.Equal(new[]
-        {
-            "left1 > Bellway_01 | left1", "door1 > SceneB | door2", "door2 > SceneA | door1", "memory > SceneD | entry", "ending > SceneE | entry",
-            "Abyss Dive Cutscene > Abyss_Cocoon | door_entry", "Superjump Sequence > Abyss_08 | Abyss Dive Cutscene",
-        }, points.Select(p => p.GameObjectName + " > " + p.TargetPath));
+        Start();
+        string Step(string scene) => ModMapData.Navigator.TryGetOnePointCloserToRoot(scene, out var step, out _) ? step.SelfPath : null;
+        Assert.Equal("Bellway_01 | left1", Step("Bellway_Centipede_Arena"));        // the arena's "[dynamic]" point is pointed at Bellway_01
+        Assert.Equal("Bone_05 | right1", Step("Bone_East_05"));                     // from "Bone_05 (To Scene)", "right1 (Target Door)"
+        Assert.Equal("Abyss_08 | Abyss Dive Cutscene", Step("Abyss_Cocoon"));       // the superjump leads back to the dive
+        Assert.Equal("Pickup", Icon("Collectable Item Pickup", "Ward_02").Details); // the item location replaced the same object's bool
     }
 
     [Fact]
     public void AShopCollectionIsShownOnceAndGrindlesRepeatsAreNotCounted()
     {
-        StartRules();
-        S.ShopOwnerEntry Shop(string id, string collection, params (string item, string flag)[] items) => new()
+        Start();
+        var icons = ModMapData.Icons.OfType<PersistentBoolItemMapIcon>().Where(i => i.Details?.StartsWith("Shop ") == true).ToList();
+        Assert.Equal(new[] // the Travelling Merchant's Belltown Stock is the Merchant's: skipped
         {
-            Id = id, ShopCollectionName = collection, Hierarchy = H(Scene, C(id)),
-            Items = items.Select(i => new S.ShopItemEntry { SavedItemId = i.item, PlayerDataBoolName = i.flag, PlayerDataTest = new(), QuestTests = new() }).ToList(),
-        };
-        var shops = new[]
-        {
-            Shop("Alpha Stall", "Rule Stock", ("Ward Key", "purchasedWardKey"), ("Heart Piece", "purchasedBelltownHeartPiece")),
-            Shop("Beta Stall", "Rule Stock", ("Silk Spool", "purchasedGrindleSpool")), // same collection: skipped
-            Shop("Gamma Stall", "", ("Silk Heart", null), ("Rosary_Set_Small", null)), // unnamed collections are never skipped
-            Shop("Delta Stall", "", ("Fixer Idol", null)),
-            Shop("Grindle NPC", "Grindle Stock", ("Heart Piece", "purchasedBelltownHeartPiece"), ("Silk Spool", "gotRosaryMagnet")),
-        };
-        var folder = Directory.CreateTempSubdirectory("rule-shops").FullName;
-        try
-        {
-            File.WriteAllText(Path.Combine(folder, "shops.json"), JsonConvert.SerializeObject(shops));
-            typeof(BepInEx.PluginInfo).GetProperty("Location")!.SetValue(Mod.Instance.Info, Path.Combine(folder, "CompletionistMap.dll"));
-            var icons = (List<PersistentBoolItemMapIcon>)CallLoader("AddShopIcons");
-            Assert.Equal(new[]
-            {
-                "Alpha Stall: Shop Ward Key", "Alpha Stall: Shop Heart Piece", "Gamma Stall: Shop Silk Heart", "Gamma Stall: Shop Rosary_Set_Small",
-                "Delta Stall: Shop Fixer Idol", "Grindle NPC: Shop Heart Piece", "Grindle NPC: Shop Silk Spool",
-            }, icons.Select(i => i.Id + ": " + i.Details));
-            // Grindle's heart piece shares its bool with another shop's item.
-            Assert.Equal(new[] { false, false, false, false, true, false }, icons.Where(i => i != icons[3]).Select(i => i.HiddenFromCount));
-            Assert.True(icons[3].HidesSelf); // rosaries are never shown
-            PlayerData.instance.collectedWardKey = true;
-            Assert.Equal("Custom Completion Conditions", icons[0].CoordinateIsClearedInternal().Reason);
-        }
-        finally { Directory.Delete(folder, true); }
+            "Merchant NPC: Shop Ward Key", "Merchant NPC: Shop Heart Piece", "Merchant NPC: Shop Rosary_Set_Small",
+            "Grindle NPC: Shop Heart Piece", "Grindle NPC: Shop Silk Spool",
+        }, icons.Select(i => i.Id + ": " + i.Details));
+        // Grindle's heart piece shares its bool with the Merchant's.
+        Assert.Equal(new[] { false, false, true, false }, icons.Where(i => i != icons[2]).Select(i => i.HiddenFromCount));
+        Assert.True(icons[2].HidesSelf); // rosaries are never shown
+        PlayerData.instance.collectedWardKey = true;
+        Assert.Equal("Custom Completion Conditions", icons[0].CoordinateIsClearedInternal().Reason);
     }
 
     static Text RowText(IMapFilter filter) => Row(filter).GetComponentInChildren<Text>(true);

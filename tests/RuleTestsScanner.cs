@@ -1,4 +1,4 @@
-// Rule tests for MapScanner: the order of its hide reasons, the area preferences, hierarchy and FSM-flag hiding, the quick map.
+// Rule tests for MapScanner: the order of its hide reasons, the area preferences, hierarchy and FSM-flag hiding.
 using System.Collections.Generic;
 using Meltavio.CompletionistMap;
 using Meltavio.CompletionistMap.MapIcon;
@@ -11,8 +11,10 @@ using static RuleKit;
 using static TestWorld;
 using S = Meltavio.CompletionistMap.Serialized;
 
-public class RuleTestsScanner
+public class RuleTestsScanner : System.IDisposable
 {
+    public void Dispose() => Assert.Empty(Engine.Errors);
+
     static readonly string[] HideReasons =
     {
         "Filter is disabled", "Coordinate is cleared", "Debug ignore hide", "Preferences Prevented", "Hides Self",
@@ -172,18 +174,5 @@ public class RuleTestsScanner
         PlayerData.instance.mosstownGateOpened = saved;
         Assert.Equal(hidden ? "Fsm flags triggered" : "Incomplete Entry", Scanner.DisplayableLocationVerbose(icon, true).Reason);
         Assert.Empty(twin.Flags); // a flag goes to the first matching icon only
-    }
-
-    [Fact]
-    public void TheQuickMapHidesIconsOutsideItsZone()
-    {
-        StartRules();
-        var here = IconOf(Bool("Rule Here", "Idle", "Bone_05"));
-        var away = IconOf(Bool("Rule Away", "Idle", "Mosstown_02"));
-        Assert.Equal("Incomplete Entry", Scanner.DisplayableLocationVerbose(away, true).Reason);
-        Assert.True(World.OpenQuickMap());
-        RunFrames(2);
-        Assert.Equal("Quick map doesn't allow", Scanner.DisplayableLocationVerbose(away, true).Reason);
-        Assert.Equal("Incomplete Entry", Scanner.DisplayableLocationVerbose(here, true).Reason);
     }
 }

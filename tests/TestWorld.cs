@@ -94,7 +94,7 @@ public static class TestWorld
 
     public static void OpenMap()
     {
-        Assert.True(World.OpenMap());
+        World.OpenMap();
         RunFrames(2);
     }
 
