@@ -91,7 +91,10 @@ public class JobTests : System.IDisposable
         Assert.Equal(0.2f, merchant[1] - merchant[0], 3);
         Assert.Equal(-1.125f, merchant.Average(), 3); // (15, 8) of 120x60 in Belltown's [-1.5, 2, 3, 1.5]
 
-        // Bone_East_10_Room has no map point: its chest sits at Bone_East_05's door into it, (70, 8) of 90x50 in [-1.2, 0.5, 2.25, 1.25].
+        // Bone_East_10_Room has no map point: its chest sits at the navigator's next step toward the root, Bone_East_05's door
+        // into it, (70, 8) of 90x50 in [-1.2, 0.5, 2.25, 1.25].
+        Assert.True(ModMapData.Navigator.TryGetOnePointCloserToRoot("Bone_East_10_Room", out var door, out _));
+        Assert.Equal("Bone_East_05 | door1", door.SelfPath);
         Near(new Vector2(0.55f, 0.7f), MarkerOf(Icon("Chest", "Bone_East_10_Room")).transform.localPosition);
     }
 
@@ -164,7 +167,41 @@ public class JobTests : System.IDisposable
         RunFrames();
         Near(mouse + new Vector2(-120, 60), ScreenOf(rock.position), 0.5f);
         GameInput.ReleaseMouse(Mouse.LeftButton);
-        RunFrames();
+        RunFrames(10);
+        // It goes on the way it was dragged, slowing: the last step, then 0.96 of it each frame.
+        Near(new Vector2(-120, 60) * ((1f - Mathf.Pow(0.96f, 10)) / 0.04f), ScreenOf(rock.position) - (mouse + new Vector2(-120, 60)), 1f);
+    }
+
+    [Fact]
+    public void MapPinSize_AtStartAndWhenChanged()
+    {
+        Reset();
+        Directory.CreateDirectory(Path.GetDirectoryName(ConfigPath)!);
+        File.WriteAllText(ConfigPath, "[Quality of life]\nMap pin size = 3\n");
+        Start(keepConfig: true);
+        OpenMap();
+        var rock = MarkerOf(Icon("Geo Rock", "Greymoor_22")).transform;
+        RunFrames(90); // markers pulse once as they appear
+        Assert.Equal(3f, rock.localScale.x);
+        ModOptions.SizeForMapPins.Value = 2f;
+        Assert.Equal(2f, rock.localScale.x);
+    }
+
+    [Fact]
+    public void RightClickOnAMarker_TeleportsOnlyWhenAllowed()
+    {
+        Start();
+        OpenMap();
+        GameInput.MousePosition = ScreenOf(MarkerOf(Icon("Geo Rock", "Greymoor_22")).transform.position);
+        Click(Mouse.RightButton);
+        RunFrames(30);
+        Assert.Equal("Bone_05", GameManager.instance.sceneName);
+
+        ModOptions.AllowTeleports.Value = true;
+        Click(Mouse.RightButton);
+        RunFrames(30);
+        Assert.Equal("Greymoor_22", GameManager.instance.sceneName);
+        Assert.True(Vector2.Distance(new Vector2(75f, 12f), Hero.position) < 1.5f, $"hero at {Hero.position}");
     }
 
     [Fact]
@@ -215,6 +252,38 @@ public class JobTests : System.IDisposable
         PlayerData.instance.silk = 0;
         Press(Key.X);
         Assert.Equal((5, 9), (PlayerData.instance.health, PlayerData.instance.silk));
+    }
+
+    [Fact]
+    public void CourierItems_KeepTheirCountThroughAHitAndABellwayRide()
+    {
+        Start();
+        DeliveryQuestItem.ActiveItems[0] = DeliveryQuestItem.ActiveItems[0] with { CurrentCount = 1 };
+        HeroController.instance.TakeHit(2);
+        Assert.Equal(2, PlayerData.instance.health);
+        Assert.Equal(3, DeliveryQuestItem.ActiveItems.Single().CurrentCount); // refilled, not broken
+
+        World.Travel("Bellway_01");
+        RunFrames(2);
+        Assert.Equal("Bellway_01", GameManager.instance.sceneName);
+        Assert.Equal("Courier Supplies", DeliveryQuestItem.ActiveItems.Single().Item.name);
+    }
+
+    [Fact]
+    public void OneKill_FillsTheJournalRecord_AndClearsItsMarker()
+    {
+        Start();
+        ModOptions.JournalEntryDisplayMode.Value = JournalEntryDisplayPreference.Incomplete;
+        World.EnterScene("Mosstown_02", new Vector2(23.5f, 10f)); // the Moss Crawler (3 of 5 kills) 1.5 in front of the hero
+        RunFrames(3);
+        var entry = Icon("Moss Crawler", "Mosstown_02");
+        Assert.Contains(entry, Scanner.Visible);
+
+        Press(Key.X);
+        Assert.Null(SceneObject("Moss Crawler"));
+        var record = EnemyJournalManager.Instance.recordList.dictionary["Moss Crawler"];
+        Assert.True(record.KillCount >= record.KillsRequired, $"{record.KillCount} kills");
+        Assert.DoesNotContain(entry, Scanner.Visible);
     }
 
     [Fact]
@@ -280,19 +349,5 @@ public class JobTests : System.IDisposable
         World.CloseMap();
         ModOptions.AllowMapInAbyssEarly.Value = false;
         Assert.False(World.OpenMap());
-    }
-
-    [Fact]
-    public void Navigators_GiveTheNextStepTowardTheRoot()
-    {
-        static Serialized.TransitionPointData P(string scene, string gate, string to, string toGate) =>
-            new() { GameObjectName = gate, TargetScene = to, EntryPoint = toGate, Hierarchy = new() { CleanScenePath = scene } };
-        // Belltown (the plug-in's root) <-> Road <-> Cave
-        var points = new[] { P("Belltown", "east", "Road", "west"), P("Road", "west", "Belltown", "east"), P("Road", "down", "Cave", "up"), P("Cave", "up", "Road", "down") }.ToList();
-
-        ModMapData.MapTransitionPointsConnections(points); // V2, as the data load builds it
-        Assert.True(ModMapData.Navigator.TryGetOnePointCloserToRoot("Cave", out var step, out _));
-        Assert.Equal("Road | down", step.SelfPath);
-        Assert.False(ModMapData.Navigator.TryGetOnePointCloserToRoot("Belltown", out _, out _));
     }
 }

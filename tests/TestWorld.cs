@@ -85,10 +85,10 @@ public static class TestWorld
         GameInput.Release(key); RunFrames();
     }
 
-    /// <summary>Presses and releases a mouse button, a frame each (the host's "click").</summary>
+    /// <summary>Presses a mouse button, keeps it down for 6 frames and releases it (the host's "click").</summary>
     public static void Click(Mouse button)
     {
-        GameInput.HoldMouse(button); RunFrames();
+        GameInput.HoldMouse(button); RunFrames(6);
         GameInput.ReleaseMouse(button); RunFrames();
     }
 
