@@ -30,7 +30,10 @@ public static class MapPatches
     public static void MapAppeared(GameMap map)
     {
         if (!map) return;
+        // A map made anew (the old one destroyed) gets new parts: the old ones hold the old map's markers and labels.
+        var replaced = (object)Utils.CachedMap != null && (object)Utils.CachedMap != map;
         Utils.CachedMap = map;
+        if (replaced && RendererBeside(map)) Object.DestroyImmediate(RendererBeside(map).gameObject);
         if (!RendererBeside(map)) Mod.Instance.CreateMapComponents(map.transform.parent);
     }
 

@@ -56,7 +56,7 @@ public class SceneMapMarker : MonoBehaviour
         if (ModOptions.SceneMapMarkersAnimate?.Value != true)
             padding = basePadding;
 
-        float dist = Vector3.Distance(InSceneMarkerPosition, characterPosition);
+        float dist = Vector3.Distance(InSceneMarkerPosition, heroPositionForDist);
         // At 10.5 units or more the swing is full. At 3.5 or less the offset is held at 3.5.
         // MoveTowards never overshoots, so a closer marker pins the arrow onto it.
         float t = Mathf.InverseLerp(animPadding * 3, animPadding, dist);

@@ -247,9 +247,8 @@ public class Serialized
                 if (string.IsNullOrEmpty(QuestId))
                     return false;
 
-                // The indexer throws KeyNotFoundException for an unknown id rather than returning
-                // null. The null check below only catches entries that are not FullQuestBase.
-                var quest = QuestManager.instance.masterList.dictionary[QuestId] as FullQuestBase;
+                // An unknown id, or an entry that is not a FullQuestBase, gives null.
+                var quest = QuestManager.instance.masterList.dictionary.TryGetValue(QuestId, out var found) ? found as FullQuestBase : null;
 
                 if (quest == null)
                     return false;
@@ -340,10 +339,10 @@ public class Serialized
 
                     case global::PlayerDataTest.TestType.Enum:
                         // Looked up by reflection on a public instance field. An unknown name
-                        // gives null, and the next line would then throw.
+                        // gives null and yields false.
                         var enumObjVal = playerData.GetType().GetField(this.FieldName);
 
-                        if (enumObjVal.FieldType.IsEnum == false)
+                        if (enumObjVal == null || enumObjVal.FieldType.IsEnum == false)
                             return false;
 
                         // The unboxing cast to int only succeeds for enums backed by int.
@@ -426,7 +425,7 @@ public class Serialized
         public string GameObjectName { get; set; }
 
         public int HP { get; set; }
-        public List<FsmFlag> Flags { get; }
+        public List<FsmFlag> Flags { get; } = new();
 
         public string? JournalKey { get; set; }
 
@@ -436,7 +435,7 @@ public class Serialized
 
     public class JournalEntryData : MapIcon.IHaveHierarchy
     {
-        public List<FsmFlag> Flags { get; }
+        public List<FsmFlag> Flags { get; } = new();
         public string JournalKey { get; set; }
         public Hierarchy Hierarchy { get; set; }
     }
@@ -455,7 +454,7 @@ public class Serialized
 
     public class CreateObjectEntryData : MapIcon.IHaveHierarchy
     {
-        public List<FsmFlag> Flags { get; }
+        public List<FsmFlag> Flags { get; } = new();
         public string caller { get; set; }
         public string gameObjectName { get; set; }
         public Hierarchy Hierarchy { get; set; }

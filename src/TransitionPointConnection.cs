@@ -14,10 +14,8 @@ public class TransitionPointConnection
         this.StartPointData = startPointData;
         this.EndPointData = endPointData;
         this.StartLocationName = startPointData.Hierarchy.CleanScenePath;
-        // Each gate name is taken from the opposite side's data, so StartGateName comes from the
-        // end point and EndGateName from the start point.
-        this.StartGateName = endPointData.GameObjectName;
+        this.StartGateName = startPointData.GameObjectName;
         this.EndLocationName = endPointData.Hierarchy.CleanScenePath;
-        this.EndGateName = startPointData.GameObjectName;
+        this.EndGateName = endPointData.GameObjectName;
     }
 }

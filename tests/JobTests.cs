@@ -121,6 +121,21 @@ public class JobTests : System.IDisposable
     }
 
     [Fact]
+    public void FilterPanel_WaitsForTheGameFont()
+    {
+        Reset();
+        World.Load(Path.Combine(System.AppContext.BaseDirectory, "test_world.json"));
+        Object.DestroyImmediate(Resources.FindObjectsOfTypeAll<Font>().Single());
+        new GameObject("BepInEx_Manager").AddComponent<Mod>();
+        RunUntil(() => ModMapData.Ready && Scanner?.Version > 0);
+        OpenMap();
+        Assert.Null(GameObject.Find("ModMapOptionsUI"));
+        new Font("TrajanPro-Regular");
+        RunFrames(2);
+        Assert.Equal("1 / 2", Row(MapFilters.Chest).GetComponentInChildren<Text>().text);
+    }
+
+    [Fact]
     public void HoverLabels_MarkerShiftDetailsPinAndZone()
     {
         Start();
@@ -145,6 +160,18 @@ public class JobTests : System.IDisposable
         GameInput.MousePosition = new Vector2(5, 5);
         RunFrames();
         Assert.Null(HoverText());
+
+        // The game makes its map anew (a save loaded again): the labels come back on the new map.
+        World.CloseMap();
+        Object.Destroy(Map.gameObject);
+        Object.Destroy(Hero.gameObject);
+        RunFrames();
+        World.EnterScene("Bone_05");
+        RunFrames(3);
+        OpenMap();
+        GameInput.MousePosition = ScreenOf(MarkerOf(Icon("Collectable Item Pickup", "Ward_02")).transform.position) + new Vector2(8, -8);
+        RunFrames();
+        Assert.Equal("Ward Boss Key", HoverText());
     }
 
     [Fact]

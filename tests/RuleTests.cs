@@ -130,6 +130,19 @@ public class RuleTests : System.IDisposable
         Assert.Equal(filter, Assert.Single(Process(Bool(id, details, scene))).Filter?.NameKey);
     }
 
+    [Theory]
+    [InlineData(null, false)]       // tools with no CountKey share nothing
+    [InlineData("Rule Tool", true)] // the upgrade counts as the base tool
+    public void APickedUpToolIsClearedByAnotherToolOnlyThroughItsCountKey(string countKey, bool cleared)
+    {
+        StartRules();
+        NewTool("Rule Tool").countKeyName = countKey;
+        NewTool("Rule Tool Upgraded", unlocked: true).countKeyName = countKey;
+        var pickup = Bool("Collectable Item Pickup");
+        pickup.ActualItemId = "Rule Tool";
+        Assert.Equal(cleared, IconOf(pickup).CoordinateIsCleared());
+    }
+
     [Fact]
     public void OnlyBreakableWallsAreDroppedWhenTheirObjectIsDisabled()
     {
@@ -173,9 +186,9 @@ public class RuleTests : System.IDisposable
         core.Hierarchy.Transforms[0].Controls.DisableIfTrue = "hitCrowCourtSwitch";
         var icon = Assert.Single(Process(core));
         Assert.Same(MapFilters.VoidMasses, icon.Filter);
-        // An unmet visibility condition hides the icon yet keeps it in the count.
+        // An unmet visibility condition hides the icon and leaves it out of the count.
         Assert.True(icon.HidesSelf);
-        Assert.False(icon.HiddenFromCount);
+        Assert.True(icon.HiddenFromCount);
         PlayerData.instance.blackThreadWorld = PlayerData.instance.hitCrowCourtSwitch = true;
         Assert.False(icon.HidesSelf);
         Assert.True(icon.HiddenFromCount);

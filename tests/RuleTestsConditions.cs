@@ -21,6 +21,7 @@ public class RuleTestsConditions : System.IDisposable
     [Theory]
     [InlineData("Rule Quest", "", true)]      // no check: the quest exists
     [InlineData("", "", false)]               // no quest named
+    [InlineData("No Such Quest", "", false)]  // a quest the game doesn't have
     [InlineData("Rule Quest", "CheckAvailable_IsAvailable=1", true)]
     [InlineData("Rule Quest", "CheckAvailable_IsAvailable=0", false)]
     [InlineData("Rule Quest", "CheckAccepted_IsAccepted=0", false)]
@@ -55,6 +56,7 @@ public class RuleTestsConditions : System.IDisposable
     [InlineData(1, 3, "silk", 3, false)]          // greater, not greater or equal
     [InlineData(3, 0, "permadeathMode", 1, true)]
     [InlineData(3, 0, "silk", 3, false)]          // an enum test on a field that is no enum
+    [InlineData(3, 0, "noSuchField", 3, false)]   // ... or on no field at all
     [InlineData(7, 0, "silk", 3, false)]          // an unknown test type
     [InlineData(1, 7, "silk", 3, false)]          // an unknown comparison
     public void APlayerDataTestComparesTheSavedValue(int type, int comparison, string field, int value, bool fulfilled)

@@ -64,13 +64,12 @@ public class PersistentBoolItemMapIcon : IMapIcon, IHaveHierarchy
     {
         get
         {
-            // An unmet visibility condition keeps the marker in the count, even when the stored
-            // flag says to leave it out. The rule is the inverse of HidesSelf.
+            // An unmet visibility condition leaves the marker out of the count, as it hides it.
             foreach (var condition in CustomVisibilityConditions)
             {
                 if (!condition.IsMet)
                 {
-                    return false;
+                    return true;
                 }
             }
 
@@ -387,8 +386,7 @@ public class PersistentBoolItemMapIcon : IMapIcon, IHaveHierarchy
         _completionBool = item.PlayerDataBoolName;
 
         // Geo and metal shard rewards are never shown or counted. The visibility conditions added
-        // afterwards can still hide the marker, but the HiddenFromCount getter returns false while
-        // any of them is unmet.
+        // afterwards can only hide the marker and leave it out of the count too.
         if (detail.Item1 == ItemType.Geo || detail.Item1 == ItemType.MetalShard)
         {
             HidesSelf = true;
@@ -716,10 +714,9 @@ public class PersistentBoolItemMapIcon : IMapIcon, IHaveHierarchy
             var item = Item;
 
             // A base tool counts as complete when any other tool sharing its CountKey is obtained.
-            // Names containing "Upgraded" or "2" are left out of this check.
-            if (item is ToolItem tool && !tool.name.Contains("Upgraded") && !tool.name.Contains("2"))
+            // Names containing "Upgraded" or "2", and tools with no CountKey, are left out of this check.
+            if (item is ToolItem tool && tool.CountKey && !tool.name.Contains("Upgraded") && !tool.name.Contains("2"))
             {
-                // If tool.CountKey is null, this matches every tool whose CountKey is also null.
                 var otherTools = ToolItemManager.GetAllTools().Where(x => x.CountKey ==  tool.CountKey).ToList();
                 otherTools.Remove(tool);
                 if (otherTools.Count != 0)

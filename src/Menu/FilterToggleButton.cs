@@ -142,7 +142,7 @@ namespace Meltavio.CompletionistMap.Menu
 
         /// <summary>
         /// The marker root is activated first, because a hidden marker would otherwise not play its
-        /// flash. The activeSelf check skips the animation if activation did not take effect.
+        /// flash. The activeInHierarchy check skips the animation while a parent is inactive.
         /// </summary>
         private void PingAllMarkersOfFilter(bool includeCleared = false)
         {
@@ -155,7 +155,7 @@ namespace Meltavio.CompletionistMap.Menu
                     if (includeCleared || !kvp.Key.CoordinateIsCleared())
                     {
                         kvp.Value.Root.SetActive(true);
-                        if (kvp.Value.Root.activeSelf)
+                        if (kvp.Value.Root.activeInHierarchy)
                         {
                             kvp.Value.Root.GetComponent<MarkerAnimation>().DoAnimationRoutine();
                         }

@@ -201,8 +201,9 @@ namespace Meltavio.CompletionistMap.Menu
                 return;
             }
 
-            // By this point Build must have run; if the font was never found both objects are null
-            // and these calls throw.
+            // Build waits for the game's font; until it is loaded the panel stays hidden.
+            if (!_ui) Rebuild();
+            if (!_ui) return;
             _loadingUI.SetActive(false);
             _ui.SetActive(true);
             UpdateTextPosition();
