@@ -17,7 +17,7 @@ public class MapMarkerHoverFeature : MonoBehaviour
    public MapMarkerRenderer Renderer;
 
    private GameObject _holder;
-   private TextMeshPro _tempText;
+   private TextMeshPro _hoverText;
 
    private Vector3 _lastHoveredScale;
    private Transform _lastHoveredPin;
@@ -55,7 +55,7 @@ public class MapMarkerHoverFeature : MonoBehaviour
       var template = FindAnyObjectByType<MapMarkerMenu>(FindObjectsInactive.Include).amounts[0];
 
       _holder = new GameObject("Mod Map Hover Text");
-      _tempText = Utils.CreateText(template, _holder);
+      _hoverText = Utils.CreateText(template, _holder);
       _holder.SetActive(false);
 
       // Reused for every cache. TryGetSpriteBounds writes into it, and caches without sprite
@@ -271,7 +271,7 @@ public class MapMarkerHoverFeature : MonoBehaviour
 
    private void UpdateTextFor(Transform entry, string text)
    {
-      var tempText = _tempText;
+      var tempText = _hoverText;
       _holder.SetActive(true);
       // The label is placed 0.3 units below the pin.
       _holder.transform.position = entry.position + new Vector3(0f, -0.3f, 0f);
@@ -280,7 +280,7 @@ public class MapMarkerHoverFeature : MonoBehaviour
 
    private void UpdateTextFor(Vector3 position, string text, Vector3 offset)
    {
-      var tempText = _tempText;
+      var tempText = _hoverText;
       _holder.SetActive(true);
       _holder.transform.position = position + offset;
       tempText.text = text;

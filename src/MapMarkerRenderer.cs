@@ -97,19 +97,19 @@ public class MapMarkerRenderer : MonoBehaviour
          ClearSceneArrows();
       }
 
-      // Despite the name, this is also true on any scanner version change or a pending request. &&
-      // binds tighter than ||, so the map check is only the closed-to-open transition.
-      var WentFromMapClosedToMapOpen = _lastFastScanVersion != Scanner.Version || (isOpen && !_lastMapIsOpen || _timesTriedToOpenMap != _lastTimesTriedToOpenMap);
-      if (WentFromMapClosedToMapOpen && _markerTemplateRoot)
+      // True on any scanner version change, a pending request, or the map going from closed to open.
+      // && binds tighter than ||, so the map check is only the closed-to-open transition.
+      var shouldCreateArrows = _lastFastScanVersion != Scanner.Version || (isOpen && !_lastMapIsOpen || _timesTriedToOpenMap != _lastTimesTriedToOpenMap);
+      if (shouldCreateArrows && _markerTemplateRoot)
       {
          _lastFastScanVersion = Scanner.Version;
          _lastTimesTriedToOpenMap = _timesTriedToOpenMap;
          var sceneName = GameManager.instance.sceneName;
          // With the option off, the first trigger after a scene change skips arrows.
          // _lastSceneName still updates, so later triggers in the same scene create them.
-         var weShouldntBeWithinTheScene = !ModOptions.SceneMapMarkersWhenEnteringScene.Value && sceneName != _lastSceneName;
+         var skipArrowsOnSceneEntry = !ModOptions.SceneMapMarkersWhenEnteringScene.Value && sceneName != _lastSceneName;
          _lastSceneName = sceneName;
-         if (!weShouldntBeWithinTheScene)
+         if (!skipArrowsOnSceneEntry)
          {
             TryCreatingArrows();
          }
@@ -230,7 +230,7 @@ public class MapMarkerRenderer : MonoBehaviour
                {
                   // The marker is reset to its stored position before the offset is added, so
                   // repeated calls do not accumulate.
-                  existing.Root.transform.localPosition = existing.OriginalWorldPosition;
+                  existing.Root.transform.localPosition = existing.OriginalLocalPosition;
                   existing.Root.transform.localPosition += Vector3.right * ((index++ - half) * offset);
                   showFirst = false;
                }
@@ -414,7 +414,7 @@ public class MapMarkerRenderer : MonoBehaviour
       Markers.Add(coord, new VisibleMapEntry()
       {
          Root = holder,
-         OriginalWorldPosition = position
+         OriginalLocalPosition = position
       });
    }
 
@@ -438,6 +438,6 @@ public class MapMarkerRenderer : MonoBehaviour
       /// Holds the local position under _markersRoot that the marker was first placed at.
       /// PushOverlappingMarkers offsets from it.
       /// </summary>
-      public Vector3 OriginalWorldPosition;
+      public Vector3 OriginalLocalPosition;
    }
 }

@@ -154,8 +154,8 @@ public class MapTeleportMenu : MonoBehaviour
 
         controlFsm.SetState("Zoom Out");
 
-        var mapManagerss = FindFirstObjectByType<InventoryMapManager>(FindObjectsInactive.Include);
-        while (mapManagerss.isZoomed)
+        var inventoryMapManager = FindFirstObjectByType<InventoryMapManager>(FindObjectsInactive.Include);
+        while (inventoryMapManager.isZoomed)
             yield return null;
 
         if (!fsm)

@@ -84,7 +84,7 @@ public class ModMapData
         var icons_fromRosaryCaches = AddRosaryCacheIcons();
         LogTime(sw, "Made icons from rosary caches");
 
-        var icons_fromBreakableIntData = AddbreakableIntIcons();
+        var icons_fromBreakableIntData = AddBreakableIntIcons();
         LogTime(sw, "Made icons from breakable ints");
 
         var icons_fromBreakableMisc = AddBreakableMiscIcons();
@@ -181,7 +181,7 @@ public class ModMapData
         }
     }
 
-    static List<BreakableIntIcon> AddbreakableIntIcons()
+    static List<BreakableIntIcon> AddBreakableIntIcons()
     {
         var data = LoadFromFile<BreakableHolderData>("breakable_holders.json");
         var icons = data.Select(x => new BreakableIntIcon(x)).ToList();
@@ -211,9 +211,9 @@ public class ModMapData
         return icons.Select(x => x as IMapIcon).ToList();
     }
 
-    static void LogTime(Stopwatch stopwatch, string testString)
+    static void LogTime(Stopwatch stopwatch, string message)
     {
-        Mod.Log.LogInfo($"{testString} - {stopwatch.ElapsedMilliseconds}ms");
+        Mod.Log.LogInfo($"{message} - {stopwatch.ElapsedMilliseconds}ms");
     }
 
     static List<IMapIcon> CreateItemLocationIcons()
@@ -404,17 +404,17 @@ public class ModMapData
             });
         }
         // Entries whose key is the literal "PPtr(null)" are dropped before icons are built.
-        var IconsData = journalEntries.Where(x => x.JournalKey != "PPtr(null)").Select(x => new JournalEntryIcon(x)).ToList();
+        var icons = journalEntries.Where(x => x.JournalKey != "PPtr(null)").Select(x => new JournalEntryIcon(x)).ToList();
 
         foreach (var maggot in maggotRegions)
         {
             // A maggot region is skipped only when it is overridden and the override value is
             // false.
             if (maggot.overridden && !maggot.overriddenValue) continue;
-            IconsData.Add(new JournalEntryIcon(maggot));
+            icons.Add(new JournalEntryIcon(maggot));
         }
 
-        return IconsData;
+        return icons;
     }
 
     static List<IMapIcon> FindItemsByFlags()
@@ -441,7 +441,7 @@ public class ModMapData
         }
 
         var tools = ToolItemManager.GetAllTools();
-        List<IMapIcon> Icons = new List<IMapIcon>();
+        List<IMapIcon> icons = new List<IMapIcon>();
         List<string> givenList = new List<string>();
 
         var lookups = new Dictionary<string, ToolItem>();
@@ -467,32 +467,32 @@ public class ModMapData
             if (flag != null)
             {
                 givenList.Add(entry.Value.name);
-                Icons.Add(new PersistentBoolItemMapIcon(entry.Value.name, flag, entry.Key, MapFilters.PickupItem_Tool));
+                icons.Add(new PersistentBoolItemMapIcon(entry.Value.name, flag, entry.Key, MapFilters.PickupItem_Tool));
             }
         }
 
         // The Spot helpers return null when no setter matches, and that null is passed straight
         // into the icon.
-        Icons.Add(new PersistentBoolItemMapIcon("Silk Spear", WeaverShrine("Mosstown_02"), "hasNeedleThrow", MapFilters.PickupItem_Tool));
-        Icons.Add(new PersistentBoolItemMapIcon("Thread Sphere", WeaverShrine("Greymoor_22"), "hasThreadSphere", MapFilters.PickupItem_Tool));
-        Icons.Add(new PersistentBoolItemMapIcon("Silk Charge", WeaverShrine("Crawl_05"), "hasSilkCharge", MapFilters.PickupItem_Tool));
-        Icons.Add(new PersistentBoolItemMapIcon("Swift Step", WeaverShrine("Bone_East_05"), "hasDash", MapFilters.CoreAbility));
-        Icons.Add(new PersistentBoolItemMapIcon("Drifter's Cloak", WeaverShrine("Greymoor_22"), "hasBrolly", MapFilters.CoreAbility));
-        Icons.Add(new PersistentBoolItemMapIcon("Cling Grip", WeaverShrine("Shellwood_10"), "hasWalljump", MapFilters.CoreAbility));
-        Icons.Add(new PersistentBoolItemMapIcon("Needolin", Spot("Boss Scene", "Belltown_Shrine"), "hasNeedolin", MapFilters.CoreAbility));
-        Icons.Add(new PersistentBoolItemMapIcon("Clawline", WeaverShrine("Under_18"), "hasHarpoonDash", MapFilters.CoreAbility));
-        Icons.Add(new PersistentBoolItemMapIcon("Faydown Cloak", Spot("DJ Get Sequence", "Peak_08b"), "hasDoubleJump", MapFilters.CoreAbility));
-        Icons.Add(new PersistentBoolItemMapIcon("Silk Soar", WeaverShrine("Abyss_08"), "hasSuperJump", MapFilters.CoreAbility));
-        Icons.Add(new PersistentBoolItemMapIcon("Sylphsong", Spot("Crest Upgrade Shrine", "Weave_10"), "HasBoundCrestUpgrader", MapFilters.CoreAbility));
+        icons.Add(new PersistentBoolItemMapIcon("Silk Spear", WeaverShrine("Mosstown_02"), "hasNeedleThrow", MapFilters.PickupItem_Tool));
+        icons.Add(new PersistentBoolItemMapIcon("Thread Sphere", WeaverShrine("Greymoor_22"), "hasThreadSphere", MapFilters.PickupItem_Tool));
+        icons.Add(new PersistentBoolItemMapIcon("Silk Charge", WeaverShrine("Crawl_05"), "hasSilkCharge", MapFilters.PickupItem_Tool));
+        icons.Add(new PersistentBoolItemMapIcon("Swift Step", WeaverShrine("Bone_East_05"), "hasDash", MapFilters.CoreAbility));
+        icons.Add(new PersistentBoolItemMapIcon("Drifter's Cloak", WeaverShrine("Greymoor_22"), "hasBrolly", MapFilters.CoreAbility));
+        icons.Add(new PersistentBoolItemMapIcon("Cling Grip", WeaverShrine("Shellwood_10"), "hasWalljump", MapFilters.CoreAbility));
+        icons.Add(new PersistentBoolItemMapIcon("Needolin", Spot("Boss Scene", "Belltown_Shrine"), "hasNeedolin", MapFilters.CoreAbility));
+        icons.Add(new PersistentBoolItemMapIcon("Clawline", WeaverShrine("Under_18"), "hasHarpoonDash", MapFilters.CoreAbility));
+        icons.Add(new PersistentBoolItemMapIcon("Faydown Cloak", Spot("DJ Get Sequence", "Peak_08b"), "hasDoubleJump", MapFilters.CoreAbility));
+        icons.Add(new PersistentBoolItemMapIcon("Silk Soar", WeaverShrine("Abyss_08"), "hasSuperJump", MapFilters.CoreAbility));
+        icons.Add(new PersistentBoolItemMapIcon("Sylphsong", Spot("Crest Upgrade Shrine", "Weave_10"), "HasBoundCrestUpgrader", MapFilters.CoreAbility));
 
-        Icons.Add(new PersistentBoolItemMapIcon("Toolmaster", Crest("Under_20"), null, MapFilters.Crests));
-        Icons.Add(new PersistentBoolItemMapIcon("Spell", Crest("Tut_04"), null, MapFilters.Crests));
-        Icons.Add(new PersistentBoolItemMapIcon("Warrior", Crest("Ant_19"), null, MapFilters.Crests));
-        Icons.Add(new PersistentBoolItemMapIcon("Reaper", Crest("Greymoor_20c"), null, MapFilters.Crests));
-        Icons.Add(new PersistentBoolItemMapIcon("Wanderer", Crest("Chapel_Wanderer"), null, MapFilters.Crests));
-        Icons.Add(new PersistentBoolItemMapIcon("Witch", Spot("Wood Witch", "Room_Witch"), null, MapFilters.Crests));
+        icons.Add(new PersistentBoolItemMapIcon("Toolmaster", Crest("Under_20"), null, MapFilters.Crests));
+        icons.Add(new PersistentBoolItemMapIcon("Spell", Crest("Tut_04"), null, MapFilters.Crests));
+        icons.Add(new PersistentBoolItemMapIcon("Warrior", Crest("Ant_19"), null, MapFilters.Crests));
+        icons.Add(new PersistentBoolItemMapIcon("Reaper", Crest("Greymoor_20c"), null, MapFilters.Crests));
+        icons.Add(new PersistentBoolItemMapIcon("Wanderer", Crest("Chapel_Wanderer"), null, MapFilters.Crests));
+        icons.Add(new PersistentBoolItemMapIcon("Witch", Spot("Wood Witch", "Room_Witch"), null, MapFilters.Crests));
 
-        Icons.Add(new PersistentBoolItemMapIcon("Silk Spool", Spot("Caravan Troupe Leader Judge NPC", "Coral_Judge_Arena"), "MetCaravanTroupeLeaderJudge", MapFilters.SpoolPiece));
+        icons.Add(new PersistentBoolItemMapIcon("Silk Spool", Spot("Caravan Troupe Leader Judge NPC", "Coral_Judge_Arena"), "MetCaravanTroupeLeaderJudge", MapFilters.SpoolPiece));
         var shermaQuestData = new QuestTestData();
         shermaQuestData.CheckCompleted = true;
         shermaQuestData.CheckCompleted_IsCompleted = true;
@@ -500,9 +500,9 @@ public class ModMapData
 
         var shermaQuestIcon = new PersistentBoolItemMapIcon("Silk Spool", QuestSpot("Sherma Rescue NPC", "Ward_09"), null, MapFilters.SpoolPiece);
         shermaQuestIcon.CustomCompletionConditions.Add(new QuestTestCustomUserCondition(shermaQuestData, true));
-        Icons.Add(shermaQuestIcon);
+        icons.Add(shermaQuestIcon);
 
-        return Icons;
+        return icons;
     }
 
     static List<IMapIcon> AddCustomIcons()
@@ -592,11 +592,11 @@ public class ModMapData
         return returnData;
     }
 
-    static IMapIcon CreateFromMarker(List<SavedItemTrackerMarkerData> trackerMarkers, string cleanScenePath, string itemId, string completionkey, IMapFilter filter)
+    static IMapIcon CreateFromMarker(List<SavedItemTrackerMarkerData> trackerMarkers, string cleanScenePath, string itemId, string completionKey, IMapFilter filter)
     {
-        var shellwoodHeart = trackerMarkers.FirstOrDefault(x => x.Items.Contains(itemId) && x.Hierarchy.CleanScenePath == cleanScenePath);
-        if (shellwoodHeart == null) throw new KeyNotFoundException($"The item {itemId} was not found in a {cleanScenePath} scene!");
-        return new PersistentBoolItemMapIcon(itemId, shellwoodHeart, completionkey, filter);
+        var marker = trackerMarkers.FirstOrDefault(x => x.Items.Contains(itemId) && x.Hierarchy.CleanScenePath == cleanScenePath);
+        if (marker == null) throw new KeyNotFoundException($"The item {itemId} was not found in a {cleanScenePath} scene!");
+        return new PersistentBoolItemMapIcon(itemId, marker, completionKey, filter);
     }
 
     static void SanitizeTransitionPoints(List<TransitionPointData> transitionPoints)

@@ -340,13 +340,13 @@ public class Serialized
                     case global::PlayerDataTest.TestType.Enum:
                         // Looked up by reflection on a public instance field. An unknown name
                         // gives null and yields false.
-                        var enumObjVal = playerData.GetType().GetField(this.FieldName);
+                        var enumField = playerData.GetType().GetField(this.FieldName);
 
-                        if (enumObjVal == null || enumObjVal.FieldType.IsEnum == false)
+                        if (enumField == null || enumField.FieldType.IsEnum == false)
                             return false;
 
                         // The unboxing cast to int only succeeds for enums backed by int.
-                        val = (int)enumObjVal.GetValue(playerData);
+                        val = (int)enumField.GetValue(playerData);
                         comparisonValue = this.IntValue;
                         break;
 

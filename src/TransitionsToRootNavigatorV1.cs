@@ -19,7 +19,7 @@ public sealed class TransitionsToRootNavigatorV1 : ITransitionsToRootNavigator
     /// Normalises backslashes to slashes and trims spaces so paths compare the same way. Null stays
     /// null.
     /// </summary>
-    private static string K(string s) => s?.Replace('\\', '/').Trim();
+    private static string Normalize(string s) => s?.Replace('\\', '/').Trim();
 
     /// <summary>
     /// Case-insensitive. With root "Town", the scenes "Town", "Town_b" and "Town.unity" all match,
@@ -44,7 +44,7 @@ public sealed class TransitionsToRootNavigatorV1 : ITransitionsToRootNavigator
         string rootScene)
     {
         // Throws only for a null root scene. An empty string is accepted.
-        _rootScene = K(rootScene) ?? throw new ArgumentNullException(nameof(rootScene));
+        _rootScene = Normalize(rootScene) ?? throw new ArgumentNullException(nameof(rootScene));
 
         _distToRoot = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
         _firstStepFromScene = new Dictionary<string, Serialized.TransitionPointData>(StringComparer.OrdinalIgnoreCase);
@@ -58,8 +58,8 @@ public sealed class TransitionsToRootNavigatorV1 : ITransitionsToRootNavigator
         // Represent as: incoming[to] = list of TransitionPointData which has CleanScenePath=from, TargetScene=to
         foreach (var p in points)
         {
-            var from = K(p?.Hierarchy?.CleanScenePath);
-            var to = K(p?.TargetScene);
+            var from = Normalize(p?.Hierarchy?.CleanScenePath);
+            var to = Normalize(p?.TargetScene);
 
             if (!string.IsNullOrEmpty(from)) scenes.Add(from);
             if (!string.IsNullOrEmpty(to)) scenes.Add(to);
@@ -113,7 +113,7 @@ public sealed class TransitionsToRootNavigatorV1 : ITransitionsToRootNavigator
             for (int i = 0; i < preds.Count; i++)
             {
                 var p = preds[i];
-                var pred = K(p.Hierarchy?.CleanScenePath);
+                var pred = Normalize(p.Hierarchy?.CleanScenePath);
 
                 if (string.IsNullOrEmpty(pred))
                     continue;
@@ -134,7 +134,7 @@ public sealed class TransitionsToRootNavigatorV1 : ITransitionsToRootNavigator
         // entry, because roots have no first step.
         foreach (var (scene, stepToward) in _firstStepFromScene)
         {
-            var toward = K(stepToward.TargetScene);
+            var toward = Normalize(stepToward.TargetScene);
             if (toward == null) continue;
 
             if (_firstStepFromScene.TryGetValue(toward, out var nextStep))
@@ -147,7 +147,7 @@ public sealed class TransitionsToRootNavigatorV1 : ITransitionsToRootNavigator
         out Serialized.TransitionPointData oneCloserToRoot,
         out int jumpsDistanceFromRoot)
     {
-        var c = K(currentScene);
+        var c = Normalize(currentScene);
 
         oneCloserToRoot = null;
         // -1 means the distance is unknown.

@@ -63,7 +63,7 @@ public class BreakableSimpleIcon:IMapIcon,IHaveHierarchy
   public bool FastScanWhetherCoordinateIsComplete()
   {
     // Looks the live object up by name, so this only finds it while its scene is loaded.
-    var rock = GameObject.Find(Details);
-    return rock && rock.TryGetComponent<Breakable>(out var gr) && gr.IsBroken;
+    var obj = GameObject.Find(Details);
+    return obj && obj.TryGetComponent<Breakable>(out var breakable) && breakable.IsBroken;
   }
 }

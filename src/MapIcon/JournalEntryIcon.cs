@@ -65,10 +65,10 @@ public class JournalEntryIcon : IMapIcon, IHaveHierarchy
   /// <summary>
   /// The journal key doubles as the count key, so icons sharing a key are counted as one.
   /// </summary>
-  public JournalEntryIcon(Serialized.JournalEntryData health)
+  public JournalEntryIcon(Serialized.JournalEntryData entry)
   {
-    Id = health.JournalKey;
-    Hierarchy = health.Hierarchy;
+    Id = entry.JournalKey;
+    Hierarchy = entry.Hierarchy;
     TryLoadingJournalEntry();
     CountKey = Id;
   }

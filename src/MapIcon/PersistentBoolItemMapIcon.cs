@@ -247,7 +247,7 @@ public class PersistentBoolItemMapIcon : IMapIcon, IHaveHierarchy
         TryAssigningCountKey();
     }
 
-    private bool IsVisibilityTestkey(string key)
+    private bool IsVisibilityTestKey(string key)
     {
         if (key == "permadeathMode")
         {
@@ -362,13 +362,13 @@ public class PersistentBoolItemMapIcon : IMapIcon, IHaveHierarchy
         HidesSelf = false;
 
         var detail = PersistentBoolItemMapIcons.GetItem(item.SavedItemId);
-        var itemId = detail.Item2;
+        var savedItem = detail.Item2;
         Filter = GetFilterFor(detail, item.SavedItemId);
         // The item sprite style is set only when the item resolved. A filter that overrides the
         // texture still replaces it below.
-        if (itemId)
+        if (savedItem)
         {
-            AssignItem(itemId);
+            AssignItem(savedItem);
             _customStyle  = new Stylizer(new SimpleSpriteStyle(MapStyles.GetSpriteFromItem(Item)).Show);
         }
 
@@ -406,11 +406,11 @@ public class PersistentBoolItemMapIcon : IMapIcon, IHaveHierarchy
         HidesSelf = false;
 
         var detail = PersistentBoolItemMapIcons.GetItem(location.ItemId);
-        var itemId = detail.Item2;
+        var savedItem = detail.Item2;
         Filter = GetFilterFor(detail, location.ItemId);
-        if (itemId)
+        if (savedItem)
         {
-            AssignItem(itemId);
+            AssignItem(savedItem);
             _customStyle  = new Stylizer(new SimpleSpriteStyle(MapStyles.GetSpriteFromItem(Item)).Show);
         }
 
@@ -442,11 +442,11 @@ public class PersistentBoolItemMapIcon : IMapIcon, IHaveHierarchy
         _completionBool = location.linkedPDBool;
     }
 
-    public PersistentBoolItemMapIcon(string itemId, IHaveHierarchy hierarcy, string playerDataBoolCompletionKey, IMapFilter filter)
+    public PersistentBoolItemMapIcon(string itemId, IHaveHierarchy hierarchy, string playerDataBoolCompletionKey, IMapFilter filter)
     {
         Id = "Custom Entry";
         Details = itemId;
-        Hierarchy = hierarcy.Hierarchy;
+        Hierarchy = hierarchy.Hierarchy;
         HidesSelf = false;
 
         Filter = filter;
@@ -681,7 +681,7 @@ public class PersistentBoolItemMapIcon : IMapIcon, IHaveHierarchy
             var controls = transform.Controls;
             foreach (var entry in controls.PlayerDataTests)
             {
-                if (IsVisibilityTestkey(entry.FieldName))
+                if (IsVisibilityTestKey(entry.FieldName))
                 {
                     var t =  coord.Hierarchy.Transforms.FirstOrDefault(x => x.Controls.Name == entry.SetOn);
                     if (t != null)

@@ -126,8 +126,8 @@ namespace Meltavio.CompletionistMap.Menu
                 horLayout.spacing = 0;
 
                 var holderElement = CreatePanel(line.transform);
-                var layout2 = holderElement.gameObject.AddComponent<LayoutElement>();
-                layout2.preferredWidth = 40;
+                var holderLayout = holderElement.gameObject.AddComponent<LayoutElement>();
+                holderLayout.preferredWidth = 40;
 
                 var image = CreatePanel(holderElement.transform);
                 image.pivot = new Vector2(0.5f, 0.5f);
@@ -308,8 +308,7 @@ namespace Meltavio.CompletionistMap.Menu
             var canvasRoot = new GameObject("ModMapOptionsUI");
             DontDestroyOnLoad(canvasRoot);
             var canvas = canvasRoot.AddComponent<Canvas>();
-            var layerMask = LayerMask.NameToLayer("UI");
-            canvasRoot.layer = layerMask;
+            canvasRoot.layer = LayerMask.NameToLayer("UI");
 
             canvas.renderMode = RenderMode.ScreenSpaceOverlay;
             {
