@@ -271,19 +271,17 @@ public class MapMarkerHoverFeature : MonoBehaviour
 
    private void UpdateTextFor(Transform entry, string text)
    {
-      var tempText = _hoverText;
       _holder.SetActive(true);
       // The label is placed 0.3 units below the pin.
       _holder.transform.position = entry.position + new Vector3(0f, -0.3f, 0f);
-      tempText.text = text;
+      _hoverText.text = text;
    }
 
    private void UpdateTextFor(Vector3 position, string text, Vector3 offset)
    {
-      var tempText = _hoverText;
       _holder.SetActive(true);
       _holder.transform.position = position + offset;
-      tempText.text = text;
+      _hoverText.text = text;
    }
 
    private void DisplayTextFor(KeyValuePair<IMapIcon, MapMarkerRenderer.VisibleMapEntry>? closestEntry)

@@ -5,7 +5,6 @@ namespace Meltavio.CompletionistMap;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using UnityEngine;
 using System.Linq;
 using MapIcon;
@@ -119,10 +118,7 @@ public class MapMarkerRenderer : MonoBehaviour
       // waits until it opens.
       if (_lastScanVersion != Scanner.Version && isOpen)
       {
-         var sw = Stopwatch.StartNew();
-         sw.Start();
          UpdateMarkers();
-         sw.Stop();
       }
 
       _lastMapIsOpen = isOpen;

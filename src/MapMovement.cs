@@ -100,11 +100,10 @@ public class MapMovement : MonoBehaviour
             float compX = 1f, compY = 1f;
             if (_compensateForMapScale)
             {
-                var temp = gameMapTransform;
                 // Dividing by the map's lossy scale makes the content follow the cursor at the
                 // same speed whatever the zoom; the floor stops division by zero.
-                compX = 1f / Mathf.Max(0.0001f, temp.lossyScale.x);
-                compY = 1f / Mathf.Max(0.0001f, temp.lossyScale.y);
+                compX = 1f / Mathf.Max(0.0001f, gameMapTransform.lossyScale.x);
+                compY = 1f / Mathf.Max(0.0001f, gameMapTransform.lossyScale.y);
             }
             float mapX = normalized.x * orthoW * (_invertX ? -1f : 1f) * compX;
             float mapY = normalized.y * orthoH * (_invertY ? -1f : 1f) * compY;
@@ -213,12 +212,11 @@ public class MapMovement : MonoBehaviour
 
 
         var mapTransform = GameObject.Find("/_GameCameras/HudCamera/In-game/Game Map Rendering/Game_Map_Hornet(Clone)").transform;
-        Camera cam = mapCamera;
         Vector2 mouse = ActionHelpers.GetMousePosition();
 
         // The delta is computed before the new size is applied, because it needs the old size to
         // find the point under the cursor.
-        Vector3 delta = FocusedZoomUtils.GetDeltaForFocusedZoom(cam, mapTransform, orthoSize, mouse);
+        Vector3 delta = FocusedZoomUtils.GetDeltaForFocusedZoom(mapCamera, mapTransform, orthoSize, mouse);
         mapTransform.localPosition += delta; //keep world point under cursor fixed
 
 

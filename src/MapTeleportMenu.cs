@@ -212,10 +212,7 @@ public class MapTeleportMenu : MonoBehaviour
             return false;
                 
         var zone = sceneInfo.MapZone;
-        GameMapScene displayScene = default;
-        GameObject displayObject = default;
-        Vector2 worldOffset = default;
-        map.GetSceneInfo(scenePath, zone, out displayScene, out displayObject, out worldOffset);
+        map.GetSceneInfo(scenePath, zone, out var displayScene, out _, out _);
                 
         if(!displayScene || !displayScene.BoundsSprite)
             return false;
@@ -321,7 +318,7 @@ public class MapTeleportMenu : MonoBehaviour
             Vector2 positionToSearchFrom = positionInScene;
             
             var foundGameObject = GameObject.Find(coord.FullPath());
-            if (foundGameObject != null != false)
+            if (foundGameObject != null)
             {
                 var targetGameObject = foundGameObject;
                 

@@ -254,8 +254,7 @@ public class ModMapData
         // The cast and the later member access throw if no icon has this Id. That would fault the
         // whole load.
         var voidTendrils = returnData.FirstOrDefault(x => x.Id == "Inspect Region - Void Tendrils") as PersistentBoolItemMapIcon;
-        // Transforms[0].LocalPosition is copied into a local here, and the offsets below change
-        // only that copy.
+        // LocalPosition is a class, so the offsets below move the icon's first transform.
         var position = voidTendrils.Hierarchy.Transforms[0].LocalPosition;
         position.X -= 347f;
         position.Y += 0f;
@@ -509,16 +508,12 @@ public class ModMapData
     {
         var trackerMarkers = LoadFromFile<SavedItemTrackerMarkerData>("tracker_markers.json");
 
-        List<IMapIcon> returnData = new();
-
-        returnData = new List<IMapIcon>
+        return new List<IMapIcon>
         {
             CreateFromMarker(trackerMarkers, "Ward_02", "Silk Heart", "wardBossDefeated", MapFilters.SilkHeart),
             CreateFromMarker(trackerMarkers, "Bone_05", "Silk Heart", "defeatedBellBeast", MapFilters.SilkHeart),
             CreateFromMarker(trackerMarkers, "Song_Tower_01", "Silk Heart", "defeatedLaceTower", MapFilters.SilkHeart)
         };
-
-        return returnData;
     }
     private static List<TransitionPointMapIcon> AddTransitionIcons()
     {
@@ -651,13 +646,10 @@ public class ModMapData
 
     public static void MapTransitionPointsConnections(List<TransitionPointData> transitionPoints)
     {
+        var navigator = new TransitionsToRootNavigatorV2("Belltown");
+
         // Connections are built from every point, including ones that lead back into their own
         // scene.
-        var transitions = transitionPoints.Where(x => x.TargetScene != x.Hierarchy.CleanScenePath).ToList();
-
-        var navigator = new TransitionsToRootNavigatorV2("Belltown");
-        var connections = 0;
-
         foreach (var point in transitionPoints)
         {
             // Each point links to the first point whose SelfPath equals its TargetPath. This is a
@@ -666,7 +658,6 @@ public class ModMapData
             if (otherTransition != null)
             {
                 navigator.Register(new TransitionPointConnection(point, otherTransition));
-                connections++;
             }
         }
 

@@ -35,10 +35,8 @@ namespace Meltavio.CompletionistMap
             }
 
             // Concentric rings around the target
-            float step = Mathf.Max(0.2f, 0.2f);
+            float step = 0.2f;
             int maxRadiusSteps = 50;
-
-            int testsDone = 0;
 
             // Rings run from radius 0.2 to 10. Samples per ring are max(12, ceil(2πr/0.2)): r=0.2
             // gives 12, r=10 gives 315. Each ring starts at angle 0 and goes counter-clockwise. If
@@ -56,8 +54,6 @@ namespace Meltavio.CompletionistMap
                     float a = angleStep * k;
                     Vector2 dir = new Vector2(Mathf.Cos(a), Mathf.Sin(a));
                     Vector2 candidate = targetPosition + dir * radius;
-
-                    testsDone++;
 
                     if (IsClear(candidate, size, angleZ, selfColliders))
                     {

@@ -115,9 +115,7 @@ public class JournalEntryIcon : IMapIcon, IHaveHierarchy
   {
     TryLoadingJournalEntry();
     renderer.color = Color.yellow;
-    // Multiplying by 1 keeps the scale; the shrink below only happens when a sprite exists, and it
-    // compounds on every call.
-    marker.transform.localScale *= 1;
+    // The marker shrinks only when the record has a sprite.
     if (_journalEntry)
     {
       var sprite = _journalEntry.IconSprite;

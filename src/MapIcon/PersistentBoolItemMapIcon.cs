@@ -205,8 +205,8 @@ public class PersistentBoolItemMapIcon : IMapIcon, IHaveHierarchy
     /// </summary>
     public bool FastScanWhetherCoordinateIsComplete()
     {
-        var id = GameObject.Find(Id);
-        if (id && id.TryGetComponent(typeof(PersistentBoolItem), out var delved) && ((PersistentBoolItem)delved).GetCurrentValue())
+        var obj = GameObject.Find(Id);
+        if (obj && obj.TryGetComponent<PersistentBoolItem>(out var persistentBool) && persistentBool.GetCurrentValue())
         {
             return true;
         }
@@ -623,8 +623,7 @@ public class PersistentBoolItemMapIcon : IMapIcon, IHaveHierarchy
             if (!Item)
             {
                 Mod.Log.LogError("Failed reload! " + AssignedItemName);
-                // Item is null at this point, so this returns false.
-                return (bool)Item;
+                return false;
             }
         }
 

@@ -229,11 +229,8 @@ namespace Meltavio.CompletionistMap.MapIcon
             icon1?.Move(35, 13);
             var icon2 = icons.FirstOrDefault(x => x.Id == "Battle Scene Init" && x.Hierarchy.CleanScenePath == "Ant_21");
             icon2?.Move(20, 60);
-            // icon3a is the same reference as icon3, so the move and the extra condition apply to
-            // one icon.
             var icon3 = icons.FirstOrDefault(x => x.Id == "One Way Wall (1)" && x.Hierarchy.CleanScenePath == "Slab_03") as PersistentBoolItemMapIcon;
-            var icon3a = icon3;
-            icon3a?.Move(0, -10);
+            icon3?.Move(0, -10);
             icon3?.CustomCompletionConditions.Add(new PlayerDataBoolCustomUserCondition("slab_03_rubbishCleared"));
             var icon4 = icons.FirstOrDefault(x => x.Id == "Breakable Wall_Silhouette" && x.Hierarchy.CleanScenePath == "Dock_03") as PersistentBoolItemMapIcon;
             icon4?.CustomCompletionConditions.Add(new PlayerDataBoolCustomUserCondition("openedDocksBackEntrance"));

@@ -311,9 +311,7 @@ namespace Meltavio.CompletionistMap.Menu
             canvasRoot.layer = LayerMask.NameToLayer("UI");
 
             canvas.renderMode = RenderMode.ScreenSpaceOverlay;
-            {
-                GraphicRaycaster raycaster = canvasRoot.AddComponent<GraphicRaycaster>();
-            }
+            canvasRoot.AddComponent<GraphicRaycaster>();
             canvas.additionalShaderChannels =
                 AdditionalCanvasShaderChannels.Normal |
                 AdditionalCanvasShaderChannels.TexCoord1 |
