@@ -15,7 +15,7 @@ public class MapTeleportMenu : MonoBehaviour
 {
     public static bool ShowTeleportationMenu = false;
     
-    public MapMarkerRenderer _mapMarkerRenderer;
+    public MapMarkerRenderer Renderer;
     
     private Rect _windowSize = new(0f, 0f, 500f, 1080f);
     private Vector2 _debugScrollPosition = default;
@@ -48,7 +48,7 @@ public class MapTeleportMenu : MonoBehaviour
         if(!ShowTeleportationMenu)
             return;
         
-        var rendered = _mapMarkerRenderer.Rendered;
+        var rendered = Renderer.Rendered;
         var scenes = ModMapData.Scenes;
         int heightOfEntry = 23;
         float fullMenuHeight = rendered.Count * heightOfEntry;

@@ -71,7 +71,7 @@ public class Mod : BaseUnityPlugin
 
         // AddComponent may already have run each Awake, so these references are usable from Start
         // on, not in Awake.
-        mapTeleportMenu._mapMarkerRenderer = mapMarkerRenderer;
+        mapTeleportMenu.Renderer = mapMarkerRenderer;
         mapMarkerRenderer.Scanner = mapScanner;
         mapMarkerHoverFeature.Renderer = mapMarkerRenderer;
 

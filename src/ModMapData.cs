@@ -267,10 +267,10 @@ public class ModMapData
     {
         // Each FirstOrDefault may return null. List.Remove(null) is then just a no-op that returns
         // false.
-        var carrotPickup = ItemFsmActions.FirstOrDefault(x => x.SavedItemId == "Tool Pouch Pickup" && x.ActionName == "DialogueYesNoItemV3" && x.Hierarchy.CleanScenePath == "Bone_12");
-        ItemFsmActions.Remove(carrotPickup);
-        carrotPickup = ItemFsmActions.FirstOrDefault(x => x.SavedItemId == "Tool Pouch Pickup" && x.Hierarchy.CleanScenePath == "Coral_Judge_Arena");
-        ItemFsmActions.Remove(carrotPickup);
+        var toolPouchPickup = ItemFsmActions.FirstOrDefault(x => x.SavedItemId == "Tool Pouch Pickup" && x.ActionName == "DialogueYesNoItemV3" && x.Hierarchy.CleanScenePath == "Bone_12");
+        ItemFsmActions.Remove(toolPouchPickup);
+        toolPouchPickup = ItemFsmActions.FirstOrDefault(x => x.SavedItemId == "Tool Pouch Pickup" && x.Hierarchy.CleanScenePath == "Coral_Judge_Arena");
+        ItemFsmActions.Remove(toolPouchPickup);
 
         // Remove Uninteresting Item Fsm Actions
         var collectionDict = ItemFsmActions.GroupBy(x => x.SavedItemId).ToDictionary(x => x.Key, x => x.ToList());
@@ -441,7 +441,6 @@ public class ModMapData
 
         var tools = ToolItemManager.GetAllTools();
         List<IMapIcon> icons = new List<IMapIcon>();
-        List<string> givenList = new List<string>();
 
         var lookups = new Dictionary<string, ToolItem>();
         // Maps every bool field name in a tool's alternate unlock tests to that tool. If two tools
@@ -465,7 +464,6 @@ public class ModMapData
             var flag = fsmFlags.FirstOrDefault(x => x.DataKey == entry.Key);
             if (flag != null)
             {
-                givenList.Add(entry.Value.name);
                 icons.Add(new PersistentBoolItemMapIcon(entry.Value.name, flag, entry.Key, MapFilters.PickupItem_Tool));
             }
         }

@@ -23,7 +23,7 @@ public class QOLContent : MonoBehaviour
     /// </summary>
     public static bool RefillToggle = true;
     public static bool PartialRefillToggle = false;
-    #region patches
+    #region hotkeys
     private void Update()
     {
         if (Utils.JustPressed(Key.Key7))

@@ -331,8 +331,7 @@ public class PersistentBoolItemMapIcon : IMapIcon, IHaveHierarchy
         // The item is passed through rewardItem here, while RewardItem is used above.
         AssignItem(fullQuest.rewardItem);
 
-        var filter = GetFilterFor(detail, name);
-        Filter = filter;
+        Filter = GetFilterFor(detail, name);
     }
 
     private static IMapFilter GetFilterFor((ItemType, SavedItem) detail, string itemName)
@@ -710,11 +709,9 @@ public class PersistentBoolItemMapIcon : IMapIcon, IHaveHierarchy
 
         if (Item)
         {
-            var item = Item;
-
             // A base tool counts as complete when any other tool sharing its CountKey is obtained.
             // Names containing "Upgraded" or "2", and tools with no CountKey, are left out of this check.
-            if (item is ToolItem tool && tool.CountKey && !tool.name.Contains("Upgraded") && !tool.name.Contains("2"))
+            if (Item is ToolItem tool && tool.CountKey && !tool.name.Contains("Upgraded") && !tool.name.Contains("2"))
             {
                 var otherTools = ToolItemManager.GetAllTools().Where(x => x.CountKey ==  tool.CountKey).ToList();
                 otherTools.Remove(tool);
